@@ -10,21 +10,10 @@ using EvveRix.MyRegistry;
 using EvveRix.MyRegistration;
 using EvveRix.MyNotifyIcon;
 using OpenNETCF.Tapi;
-using WinFormsX = WinForms.Controls.Library;
-using ReflectionIT.Windows.Forms.Design;
 using ReflectionIT.Windows.Forms;
-using ReflectionIT.Design;
 
 namespace mPhoneSchedule {
 	public partial class frmMain : System.Windows.Forms.Form {
-		[DllImport("CoreDll.DLL", SetLastError = true)]
-		private static extern int CreateProcess(string imageName, string cmdLine,
-			IntPtr lpProcessAttributes, IntPtr lpThreadAttributes,
-			int boolInheritHandles, int dwCreationFlags,
-			IntPtr lpEnvironment, IntPtr lpszCurrentDir,
-			byte[] si,
-			ProcessInfo pi);
-
 		/// <summary>
 		/// Only one copy runs: if a window titled myAppName exists, it is brought forward and this
 		/// process exits without creating a form.

@@ -8,7 +8,6 @@ using System.Reflection;
 using Microsoft.WindowsCE.Forms;
 using System.Media;
 using Microsoft.Win32;
-using OpenNETCF.desktop.Communication;
 using EvveRix.MyRegistry;
 using OpenNETCF.Tapi;
 using EvveRix.MyRegistration;

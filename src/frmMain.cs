@@ -299,23 +299,6 @@ namespace mPhoneSchedule
         [DllImport("cellcore.dll")]
         private static extern IntPtr SimUnlockPhone(IntPtr hSim, string stPassword, string stNewPin);
 
-        /// <summary>
-        /// Field order and 16-bit width must match the Win32 SYSTEMTIME layout, eight ushorts read
-        /// in sequence as 16 bytes.
-        /// </summary>
-        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
-        class SystemTime
-        {
-            public ushort wYear;
-            public ushort wMonth;
-            public ushort wDayOfWeek;
-            public ushort wDay;
-            public ushort wHour;
-            public ushort wMinute;
-            public ushort wSecond;
-            public ushort wMilliseconds;
-        }
-
         [DllImport("coredll", EntryPoint = "CeRunAppAtTime", SetLastError = true)]
         private extern static bool CeRunAppAtTime(
             string pwszAppName,

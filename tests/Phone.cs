@@ -1,0 +1,160 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using EvveRix.MyRegistration;
+using OpenNETCF.Tapi;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace mPhoneSchedule.Tests
+{
+    /// <summary>
+    /// The program's main window, created as Main creates it and shown, on a scratch device:
+    /// registry, calendar file, device log and device root (with its start-up shortcut).
+    /// </summary>
+    public class Phone : IDisposable
+    {
+        public const string AppKey = @"Software\EvveRix.co.uk\mPhoneSch";
+        public const string InstallKey = @"CLSID\{A235895F-F653-4b96-B045-2F7D9061686F}\InprocServer32";
+        public static readonly string Root = Path.Combine(Path.GetTempPath(), "mPhoneSchedule-tests");
+        public static readonly string Log = Path.Combine(Root, "device.log");
+        public static readonly string Calendar = Path.Combine(Root, "calendar.txt");
+        public static readonly string Shortcut = Path.Combine(Root, "windows", "StartUp", "mPhoneSchedule.lnk");
+        public frmMain Form;
+
+        static Phone()
+        {
+            string stProgram = Path.GetDirectoryName(new Uri(typeof(frmMain).Assembly.CodeBase).LocalPath);
+            Directory.CreateDirectory(Path.GetDirectoryName(Shortcut));
+            File.Copy(Path.Combine(stProgram, "windows", "StartUp", "mPhoneSchedule.lnk"), Shortcut, true);
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
+            Environment.SetEnvironmentVariable("DEVICE_LOG", Log);
+            Environment.SetEnvironmentVariable("POOM_CALENDAR", Calendar);
+            Environment.CurrentDirectory = Root;
+        }
+
+        /// <summary>
+        /// A fresh device: empty settings, no meetings, radio at full power; installed today
+        /// (installedDaysAgo), or never run before (null).
+        /// </summary>
+        public Phone(int? installedDaysAgo = 0)
+        {
+            Registry.LocalMachine.DeleteSubKeyTree(@"Software\EvveRix.co.uk", false);
+            Registry.LocalMachine.CreateSubKey(AppKey).Close();
+            Registry.ClassesRoot.DeleteSubKeyTree(@"CLSID\{A235895F-F653-4b96-B045-2F7D9061686F}", false);
+            if (installedDaysAgo != null)
+            {
+                string stDate = DateTime.Today.AddDays(-installedDaysAgo.Value).ToShortDateString();
+                Registry.SetValue(@"HKEY_CLASSES_ROOT\" + InstallKey, "Default", new MyRegistration().Hash(stDate));
+            }
+            File.Delete(Calendar);
+            NativeTapi.lineSetEquipmentState(IntPtr.Zero, LINEEQUIPSTATE.FULL);
+            File.WriteAllText(Log, "");
+        }
+
+        /// <summary>
+        /// Creates and shows the window and waits for the licence check of its activation.
+        /// </summary>
+        public Phone Start(params string[] args)
+        {
+            Form = new frmMain(args);
+            Form.Show();
+            Form.Activate();
+            Pump(() => Get<Label>("lblRegistered").Visible, "the licence check on activation");
+            Idle();
+            return this;
+        }
+
+        /// <summary>
+        /// Closes the window as a test ends, and starts it again on the same device.
+        /// </summary>
+        public Phone Restart(params string[] args)
+        {
+            Dispose();
+            return Start(args);
+        }
+
+        public void Dispose()
+        {
+            if (Form != null)
+            {
+                Idle();
+                Get<System.Windows.Forms.Timer>("Timer").Enabled = false;
+                Tapi myTapi = Get<Tapi>("myTapi");
+                if (myTapi != null)
+                {
+                    myTapi.Shutdown();
+                }
+                Call("myNotifyIcon").GetType();
+                Form.Dispose();
+                Form = null;
+            }
+        }
+
+        public T Get<T>(string name)
+        {
+            return (T)typeof(frmMain).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
+        }
+
+        public object Call(string name, params object[] args)
+        {
+            MethodInfo myMethod = typeof(frmMain).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance);
+            if (myMethod == null)
+            {
+                return Get<object>(name);
+            }
+            return myMethod.Invoke(Form, args);
+        }
+
+        public void Click(string menuItem)
+        {
+            Get<MenuItem>(menuItem).PerformClick();
+            Idle();
+        }
+
+        public void Tick()
+        {
+            Call("Timer_Tick", null, EventArgs.Empty);
+            Idle();
+        }
+
+        public string Text(string label)
+        {
+            return Get<Control>(label).Text;
+        }
+
+        /// <summary>
+        /// Waits until no phone thread runs, handling the window's messages meanwhile.
+        /// </summary>
+        public void Idle()
+        {
+            Pump(() => !Get<bool>("boThreadRunning"), "the phone thread to end");
+        }
+
+        public static void Pump(Func<bool> until, string what)
+        {
+            DateTime dtEnd = DateTime.Now.AddSeconds(20);
+            while (!until() && DateTime.Now < dtEnd)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            Application.DoEvents();
+            Assert.True(until(), "Timed out waiting for " + what);
+        }
+
+        public static string DeviceLog()
+        {
+            return File.ReadAllText(Log);
+        }
+
+        public static object Setting(string name)
+        {
+            return Registry.GetValue(@"HKEY_LOCAL_MACHINE\" + AppKey, name, null);
+        }
+    }
+}
