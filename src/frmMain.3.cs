@@ -139,21 +139,6 @@ namespace mPhoneSchedule {
 				catch { }
 			}
 
-			// Start-up on and off requests are acted on only when licensed and not already busy;
-			// each flag is cleared after use so it acts once.
-			if ((boThreadRunning == false) && (boLicensed == true)) {
-				if (boPhoneOn == true) {
-					myPhoneOffUntilCancel();
-					myPhoneOnThread();
-					boPhoneOn = false;
-				}
-				else if (boPhoneOff == true) {
-					myPhoneOffUntilCancel();
-					myPhoneOffThread();
-					boPhoneOff = false;
-				}
-			}
-			
 			// stAppPath must be set before mySetWakeUp and before Exit passes it to
 			// CeRunAppAtTimeCancel.
 			stAppPath = System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase.ToString();
@@ -277,6 +262,21 @@ namespace mPhoneSchedule {
 				}
 				
 				boThreadRunning = false;
+
+				// Start-up on and off requests are acted on here, after the licence check, only when
+				// licensed and not already busy; each flag is cleared after use so it acts once.
+				if ((boThreadRunning == false) && (boLicensed == true)) {
+					if (boPhoneOn == true) {
+						myPhoneOffUntilCancel();
+						myPhoneOnThread();
+						boPhoneOn = false;
+					}
+					else if (boPhoneOff == true) {
+						myPhoneOffUntilCancel();
+						myPhoneOffThread();
+						boPhoneOff = false;
+					}
+				}
 			}
 		}
 

@@ -520,21 +520,21 @@ namespace mPhoneSchedule
                 chkSun.Checked = chkMon.Checked;
             }
 
-            // The flag is stored as a one-character string whose char code (1 or 0) is the DWORD
-            // value. If the key cannot be opened nothing is stored, but the wake-up is still set
-            // again.
+            // The flag is stored in the negative, as myLoadRegistry reads it: a one-character
+            // string whose char code (0 when ticked, 1 when not) is the DWORD value. If the key
+            // cannot be opened nothing is stored, but the wake-up is still set again.
             UInt32 rkeyAppKey = myRegistry.OpenKey("HKLM", stAppKey);
             if (rkeyAppKey != 0)
             {
                 if (chkMon.Checked == true)
                 {
-                    string myValue = Convert.ToString(Convert.ToChar(1));
-                    myRegistry.WriteString(rkeyAppKey, "MonSch", "REG_DWORD", myValue);
+                    string myValue = Convert.ToString(Convert.ToChar(0));
+                    myRegistry.WriteString(rkeyAppKey, "NoMonSch", "REG_DWORD", myValue);
                 }
                 else
                 {
-                    string myValue = Convert.ToString(Convert.ToChar(0));
-                    myRegistry.WriteString(rkeyAppKey, "MonSch", "REG_DWORD", myValue);
+                    string myValue = Convert.ToString(Convert.ToChar(1));
+                    myRegistry.WriteString(rkeyAppKey, "NoMonSch", "REG_DWORD", myValue);
                 }
                 myRegistry.CloseKey(rkeyAppKey);
             }
@@ -576,13 +576,13 @@ namespace mPhoneSchedule
             {
                 if (chkTue.Checked == true)
                 {
-                    string myValue = Convert.ToString(Convert.ToChar(1));
-                    myRegistry.WriteString(rkeyAppKey, "TueSch", "REG_DWORD", myValue);
+                    string myValue = Convert.ToString(Convert.ToChar(0));
+                    myRegistry.WriteString(rkeyAppKey, "NoTueSch", "REG_DWORD", myValue);
                 }
                 else
                 {
-                    string myValue = Convert.ToString(Convert.ToChar(0));
-                    myRegistry.WriteString(rkeyAppKey, "TueSch", "REG_DWORD", myValue);
+                    string myValue = Convert.ToString(Convert.ToChar(1));
+                    myRegistry.WriteString(rkeyAppKey, "NoTueSch", "REG_DWORD", myValue);
                 }
                 myRegistry.CloseKey(rkeyAppKey);
             }
@@ -622,13 +622,13 @@ namespace mPhoneSchedule
             {
                 if (chkWed.Checked == true)
                 {
-                    string myValue = Convert.ToString(Convert.ToChar(1));
-                    myRegistry.WriteString(rkeyAppKey, "WedSch", "REG_DWORD", myValue);
+                    string myValue = Convert.ToString(Convert.ToChar(0));
+                    myRegistry.WriteString(rkeyAppKey, "NoWedSch", "REG_DWORD", myValue);
                 }
                 else
                 {
-                    string myValue = Convert.ToString(Convert.ToChar(0));
-                    myRegistry.WriteString(rkeyAppKey, "WedSch", "REG_DWORD", myValue);
+                    string myValue = Convert.ToString(Convert.ToChar(1));
+                    myRegistry.WriteString(rkeyAppKey, "NoWedSch", "REG_DWORD", myValue);
                 }
                 myRegistry.CloseKey(rkeyAppKey);
             }
@@ -668,13 +668,13 @@ namespace mPhoneSchedule
             {
                 if (chkThu.Checked == true)
                 {
-                    string myValue = Convert.ToString(Convert.ToChar(1));
-                    myRegistry.WriteString(rkeyAppKey, "ThuSch", "REG_DWORD", myValue);
+                    string myValue = Convert.ToString(Convert.ToChar(0));
+                    myRegistry.WriteString(rkeyAppKey, "NoThuSch", "REG_DWORD", myValue);
                 }
                 else
                 {
-                    string myValue = Convert.ToString(Convert.ToChar(0));
-                    myRegistry.WriteString(rkeyAppKey, "ThuSch", "REG_DWORD", myValue);
+                    string myValue = Convert.ToString(Convert.ToChar(1));
+                    myRegistry.WriteString(rkeyAppKey, "NoThuSch", "REG_DWORD", myValue);
                 }
                 myRegistry.CloseKey(rkeyAppKey);
             }
@@ -714,13 +714,13 @@ namespace mPhoneSchedule
             {
                 if (chkFri.Checked == true)
                 {
-                    string myValue = Convert.ToString(Convert.ToChar(1));
-                    myRegistry.WriteString(rkeyAppKey, "FriSch", "REG_DWORD", myValue);
+                    string myValue = Convert.ToString(Convert.ToChar(0));
+                    myRegistry.WriteString(rkeyAppKey, "NoFriSch", "REG_DWORD", myValue);
                 }
                 else
                 {
-                    string myValue = Convert.ToString(Convert.ToChar(0));
-                    myRegistry.WriteString(rkeyAppKey, "FriSch", "REG_DWORD", myValue);
+                    string myValue = Convert.ToString(Convert.ToChar(1));
+                    myRegistry.WriteString(rkeyAppKey, "NoFriSch", "REG_DWORD", myValue);
                 }
                 myRegistry.CloseKey(rkeyAppKey);
             }
@@ -760,13 +760,13 @@ namespace mPhoneSchedule
             {
                 if (chkSat.Checked == true)
                 {
-                    string myValue = Convert.ToString(Convert.ToChar(1));
-                    myRegistry.WriteString(rkeyAppKey, "SatSch", "REG_DWORD", myValue);
+                    string myValue = Convert.ToString(Convert.ToChar(0));
+                    myRegistry.WriteString(rkeyAppKey, "NoSatSch", "REG_DWORD", myValue);
                 }
                 else
                 {
-                    string myValue = Convert.ToString(Convert.ToChar(0));
-                    myRegistry.WriteString(rkeyAppKey, "SatSch", "REG_DWORD", myValue);
+                    string myValue = Convert.ToString(Convert.ToChar(1));
+                    myRegistry.WriteString(rkeyAppKey, "NoSatSch", "REG_DWORD", myValue);
                 }
                 myRegistry.CloseKey(rkeyAppKey);
             }
@@ -806,13 +806,13 @@ namespace mPhoneSchedule
             {
                 if (chkSun.Checked == true)
                 {
-                    string myValue = Convert.ToString(Convert.ToChar(1));
-                    myRegistry.WriteString(rkeyAppKey, "SunSch", "REG_DWORD", myValue);
+                    string myValue = Convert.ToString(Convert.ToChar(0));
+                    myRegistry.WriteString(rkeyAppKey, "NoSunSch", "REG_DWORD", myValue);
                 }
                 else
                 {
-                    string myValue = Convert.ToString(Convert.ToChar(0));
-                    myRegistry.WriteString(rkeyAppKey, "SunSch", "REG_DWORD", myValue);
+                    string myValue = Convert.ToString(Convert.ToChar(1));
+                    myRegistry.WriteString(rkeyAppKey, "NoSunSch", "REG_DWORD", myValue);
                 }
                 myRegistry.CloseKey(rkeyAppKey);
             }

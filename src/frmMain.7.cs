@@ -125,6 +125,7 @@ namespace mPhoneSchedule
         /// <summary>
         /// Field order must match PROCESS_INFORMATION, which CreateProcess fills in.
         /// </summary>
+        [StructLayout(LayoutKind.Sequential)]
         public class ProcessInfo
         {
             public IntPtr hProcess;
@@ -404,7 +405,7 @@ namespace mPhoneSchedule
             uint stKey = myRegistry.OpenKey("HKLM", stAppKey);
             if (stKey != 0)
             {
-                if (chkScreenOff.Checked)
+                if (chkFree.Checked)
                 {
                     inFree = 1;
                     string stValue = Convert.ToString(Convert.ToChar(1));
