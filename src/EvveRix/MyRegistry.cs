@@ -7,11 +7,13 @@ namespace EvveRix.MyRegistry
     /// <summary>
     /// The settings store over the registry. Keys are handed out as numeric handles: 0 means the
     /// key could not be opened. A DWORD is written as a one-character string whose character
-    /// code is the number.
+    /// code is the number. Each read or write opens the key for itself alone, since a registry key
+    /// of Mono's goes stale when another key of the same path is closed.
     /// </summary>
     public class MyRegistry
     {
-        private Dictionary<uint, RegistryKey> myKeys = new Dictionary<uint, RegistryKey>();
+        private static object myLock = new object();
+        private Dictionary<uint, string[]> myKeys = new Dictionary<uint, string[]>();
         private uint inLastHandle = 0;
 
         private static RegistryKey myRoot(string stRoot)
@@ -23,32 +25,60 @@ namespace EvveRix.MyRegistry
             return Registry.LocalMachine;
         }
 
+        /// <summary>
+        /// The program's paths start with a backslash, which the registry refuses.
+        /// </summary>
+        private static RegistryKey myOpen(string stRoot, string stPath, bool boWrite)
+        {
+            return myRoot(stRoot).OpenSubKey(stPath.TrimStart('\\'), boWrite);
+        }
+
+        private RegistryKey myOpen(uint inHandle, bool boWrite)
+        {
+            string[] stKey;
+            lock (myKeys)
+            {
+                stKey = myKeys[inHandle];
+            }
+            return myOpen(stKey[0], stKey[1], boWrite);
+        }
+
         public uint OpenKey(string stRoot, string stPath)
         {
-            // The program's paths start with a backslash, which the registry refuses.
-            RegistryKey myKey = myRoot(stRoot).OpenSubKey(stPath.TrimStart('\\'), true);
-            if (myKey == null)
+            lock (myLock)
             {
-                return 0;
+                using (RegistryKey myKey = myOpen(stRoot, stPath, false))
+                {
+                    if (myKey == null)
+                    {
+                        return 0;
+                    }
+                }
             }
             lock (myKeys)
             {
                 inLastHandle++;
-                myKeys[inLastHandle] = myKey;
+                myKeys[inLastHandle] = new string[] { stRoot, stPath };
                 return inLastHandle;
             }
         }
 
         public void CreateKey(string stRoot, string stPath)
         {
-            myRoot(stRoot).CreateSubKey(stPath.TrimStart('\\')).Close();
+            lock (myLock)
+            {
+                myRoot(stRoot).CreateSubKey(stPath.TrimStart('\\')).Close();
+            }
         }
 
-        private RegistryKey myGetKey(uint inHandle)
+        private object myRead(uint inHandle, string stName, object oDefault)
         {
-            lock (myKeys)
+            lock (myLock)
             {
-                return myKeys[inHandle];
+                using (RegistryKey myKey = myOpen(inHandle, false))
+                {
+                    return myKey.GetValue(stName, oDefault);
+                }
             }
         }
 
@@ -57,7 +87,7 @@ namespace EvveRix.MyRegistry
         /// </summary>
         public int ReadDWord(uint inHandle, string stName)
         {
-            return Convert.ToInt32(myGetKey(inHandle).GetValue(stName, 0));
+            return Convert.ToInt32(myRead(inHandle, stName, 0));
         }
 
         /// <summary>
@@ -65,18 +95,24 @@ namespace EvveRix.MyRegistry
         /// </summary>
         public string ReadString(uint inHandle, string stName)
         {
-            return Convert.ToString(myGetKey(inHandle).GetValue(stName, ""));
+            return Convert.ToString(myRead(inHandle, stName, ""));
         }
 
         public void WriteString(uint inHandle, string stName, string stType, string stValue)
         {
-            if (stType == "REG_DWORD")
+            lock (myLock)
             {
-                myGetKey(inHandle).SetValue(stName, (int)stValue[0], RegistryValueKind.DWord);
-            }
-            else
-            {
-                myGetKey(inHandle).SetValue(stName, stValue, RegistryValueKind.String);
+                using (RegistryKey myKey = myOpen(inHandle, true))
+                {
+                    if (stType == "REG_DWORD")
+                    {
+                        myKey.SetValue(stName, (int)stValue[0], RegistryValueKind.DWord);
+                    }
+                    else
+                    {
+                        myKey.SetValue(stName, stValue, RegistryValueKind.String);
+                    }
+                }
             }
         }
 
@@ -85,16 +121,10 @@ namespace EvveRix.MyRegistry
         /// </summary>
         public void CloseKey(uint inHandle)
         {
-            RegistryKey myKey;
             lock (myKeys)
             {
-                if (!myKeys.TryGetValue(inHandle, out myKey))
-                {
-                    return;
-                }
                 myKeys.Remove(inHandle);
             }
-            myKey.Close();
         }
     }
 }
