@@ -4,8 +4,9 @@
  * the program's P/Invoke calls here. Windows are X windows on DISPLAY; every call that acts
  * writes one line to the file named by DEVICE_LOG (stderr when unset or empty).
  *
- * Build: gcc -shared -fPIC -O2 -o libdevice.so stubs/device/device.c -lX11
+ * Build: gcc -shared -fPIC -O2 -o libdevice.so stubs/device/device.c -lX11 -pthread
  */
+#include <pthread.h>
 #include <stdarg.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -94,6 +95,20 @@ static Window find_in(Display *d, Window w, const char *title)
     return found;
 }
 
+static int find_in_tree(Display *d, Window w, Window target)
+{
+    Window root, parent, *children = NULL;
+    unsigned int n, i;
+    int found = w == target;
+
+    if (!found && XQueryTree(d, w, &root, &parent, &children, &n))
+        for (i = 0; i < n && !found; i++)
+            found = find_in_tree(d, children[i], target);
+    if (children)
+        XFree(children);
+    return found;
+}
+
 void *FindWindow(const char *cls, const char *title)
 {
     Display *d = get_display();
@@ -109,24 +124,48 @@ void *FindWindow(const char *cls, const char *title)
     return (void *)(uintptr_t)w;
 }
 
+static int is_viewable(Display *d, Window w)
+{
+    XWindowAttributes attr;
+
+    return find_in_tree(d, DefaultRootWindow(d), w) && XGetWindowAttributes(d, w, &attr) &&
+           attr.map_state == IsViewable;
+}
+
+/* A window minimised before it is first shown (from the program's Load) is iconified once it is
+ * up: Mono shows and activates a new window after Load, which would restore it. On a display of
+ * its own, for up to 3 seconds, it iconifies the window again each time it is found shown. */
+static void *iconify_when_shown(void *arg)
+{
+    Window w = (Window)(uintptr_t)arg;
+    Display *d = XOpenDisplay(NULL);
+    int i, shown = 0;
+
+    for (i = 0; d && i < 60; i++) {
+        usleep(50000);
+        if (is_viewable(d, w) && ++shown % 4 == 0) {
+            XIconifyWindow(d, w, DefaultScreen(d));
+            XFlush(d);
+        }
+    }
+    if (d)
+        XCloseDisplay(d);
+    return NULL;
+}
+
 int ShowWindow(void *hwnd, int cmd)
 {
     Display *d = get_display();
     Window w = (Window)(uintptr_t)hwnd;
     XWindowAttributes attr;
-    XWMHints *hints;
+    pthread_t thread;
 
     if (d && w && cmd == SW_MINIMIZE) {
-        if (XGetWindowAttributes(d, w, &attr) && attr.map_state == IsUnmapped) {
-            hints = XGetWMHints(d, w);
-            if (!hints)
-                hints = XAllocWMHints();
-            hints->flags |= StateHint;
-            hints->initial_state = IconicState;
-            XSetWMHints(d, w, hints);
-            XFree(hints);
-        }
-        XIconifyWindow(d, w, DefaultScreen(d));
+        if (XGetWindowAttributes(d, w, &attr) && attr.map_state == IsUnmapped &&
+            pthread_create(&thread, NULL, iconify_when_shown, hwnd) == 0)
+            pthread_detach(thread);
+        else
+            XIconifyWindow(d, w, DefaultScreen(d));
         XFlush(d);
     }
     device_log("ShowWindow %lu %d", (unsigned long)(uintptr_t)hwnd, cmd);
