@@ -298,6 +298,8 @@ namespace mPhoneSchedule {
 			}
 			myNotifyIcon.Remove();
 			CeRunAppAtTimeCancel(stAppPath, null);
+			// Application.Exit raises Closing, which would cancel it.
+			this.Closing -= new System.ComponentModel.CancelEventHandler(this.frmMain_Closing);
 			Application.Exit();
 		}
 

@@ -481,6 +481,8 @@ namespace mPhoneSchedule
                     catch { }
                 }
                 myNotifyIcon.Remove();
+                // Application.Exit raises Closing, which would cancel it.
+                this.Closing -= new System.ComponentModel.CancelEventHandler(this.frmMain_Closing);
                 System.Windows.Forms.Application.Exit();
             }
         }
@@ -1070,6 +1072,8 @@ namespace mPhoneSchedule
                     // The timed start registered for stAppPath is cancelled before exit.
                     CeRunAppAtTimeCancel(stAppPath, null);                    
                     myNotifyIcon.Remove();
+                    // Application.Exit raises Closing, which would cancel it.
+                    this.Closing -= new System.ComponentModel.CancelEventHandler(this.frmMain_Closing);
                     System.Windows.Forms.Application.Exit();
                 }
             }            
