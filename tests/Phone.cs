@@ -95,6 +95,20 @@ namespace mPhoneSchedule.Tests
             }
         }
 
+        /// <summary>
+        /// Activates the window again, as a user does by closing another window over it.
+        /// </summary>
+        public void Reactivate()
+        {
+            using (Form myOther = new Form())
+            {
+                myOther.Show();
+                Pump(() => System.Windows.Forms.Form.ActiveForm == myOther, "another window to take the focus");
+            }
+            Pump(() => System.Windows.Forms.Form.ActiveForm == Form, "the window to be activated again");
+            Idle();
+        }
+
         public T Get<T>(string name)
         {
             return (T)typeof(frmMain).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
