@@ -41,7 +41,6 @@ namespace mPhoneSchedule.Tests
         [Fact]
         public void StatusShowsTheRadioState()
         {
-            NativeTapi.lineSetEquipmentState(IntPtr.Zero, LINEEQUIPSTATE.MINIMUM);
             using (Phone myPhone = new Phone())
             {
                 NativeTapi.lineSetEquipmentState(IntPtr.Zero, LINEEQUIPSTATE.MINIMUM);
@@ -300,7 +299,6 @@ namespace mPhoneSchedule.Tests
         {
             Time myNow = ThisMinute();
             DateTime dtStart = DateTime.Today.AddHours(myNow.Hours).AddMinutes(myNow.Minutes);
-            File.WriteAllText(Phone.Calendar, dtStart.ToString("yyyy-MM-dd HH:mm") + "|" + dtStart.AddMinutes(30).ToString("yyyy-MM-dd HH:mm") + "|2|false|Budget");
             using (Phone myPhone = new Phone())
             {
                 File.WriteAllText(Phone.Calendar, dtStart.ToString("yyyy-MM-dd HH:mm") + "|" + dtStart.AddMinutes(30).ToString("yyyy-MM-dd HH:mm") + "|2|false|Budget");

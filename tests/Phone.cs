@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -25,6 +26,7 @@ namespace mPhoneSchedule.Tests
         public static readonly string Calendar = Path.Combine(Root, "calendar.txt");
         public static readonly string Shortcut = Path.Combine(Root, "windows", "StartUp", "mPhoneSchedule.lnk");
         public frmMain Form;
+        private static readonly List<Exception> myErrors = new List<Exception>();
 
         static Phone()
         {
@@ -35,6 +37,7 @@ namespace mPhoneSchedule.Tests
             Environment.SetEnvironmentVariable("DEVICE_LOG", Log);
             Environment.SetEnvironmentVariable("POOM_CALENDAR", Calendar);
             Environment.CurrentDirectory = Root;
+            Application.ThreadException += delegate(object sender, ThreadExceptionEventArgs e) { myErrors.Add(e.Exception); };
         }
 
         /// <summary>
@@ -89,10 +92,12 @@ namespace mPhoneSchedule.Tests
                 {
                     myTapi.Shutdown();
                 }
-                Call("myNotifyIcon").GetType();
                 Form.Dispose();
                 Form = null;
             }
+            Exception[] myThrown = myErrors.ToArray();
+            myErrors.Clear();
+            Assert.Empty(myThrown);
         }
 
         /// <summary>
@@ -116,12 +121,7 @@ namespace mPhoneSchedule.Tests
 
         public object Call(string name, params object[] args)
         {
-            MethodInfo myMethod = typeof(frmMain).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance);
-            if (myMethod == null)
-            {
-                return Get<object>(name);
-            }
-            return myMethod.Invoke(Form, args);
+            return typeof(frmMain).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Form, args);
         }
 
         public void Click(string menuItem)

@@ -73,7 +73,6 @@ namespace mPhoneSchedule.Tests
         {
             Time myNow = JobTests.ThisMinute(true);
             DateTime dtNow = DateTime.Today.AddHours(myNow.Hours).AddMinutes(myNow.Minutes);
-            File.WriteAllText(Phone.Calendar, "");
             using (Phone myPhone = new Phone().Start())
             {
                 myPhone.Get<TimeBox>("tbxMonOn").Time = new Time(0, 0);
