@@ -33,13 +33,12 @@ namespace EvveRix.MyRegistry
             return myRoot(stRoot).OpenSubKey(stPath.TrimStart('\\'), boWrite);
         }
 
+        /// <summary>
+        /// Called under myLock.
+        /// </summary>
         private RegistryKey myOpen(uint inHandle, bool boWrite)
         {
-            string[] stKey;
-            lock (myKeys)
-            {
-                stKey = myKeys[inHandle];
-            }
+            string[] stKey = myKeys[inHandle];
             return myOpen(stKey[0], stKey[1], boWrite);
         }
 
@@ -54,9 +53,6 @@ namespace EvveRix.MyRegistry
                         return 0;
                     }
                 }
-            }
-            lock (myKeys)
-            {
                 inLastHandle++;
                 myKeys[inLastHandle] = new string[] { stRoot, stPath };
                 return inLastHandle;
@@ -121,7 +117,7 @@ namespace EvveRix.MyRegistry
         /// </summary>
         public void CloseKey(uint inHandle)
         {
-            lock (myKeys)
+            lock (myLock)
             {
                 myKeys.Remove(inHandle);
             }
