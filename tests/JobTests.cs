@@ -209,6 +209,7 @@ namespace mPhoneSchedule.Tests
             using (Phone myPhone = new Phone().Start())
             {
                 myPhone.Click("mnuToolsPhoneOffOn");
+                Phone.Pump(() => Phone.DeviceLog().Contains("phoneon.wav"), "the phone to come on again");
                 string stLog = Phone.DeviceLog();
                 Assert.True(stLog.IndexOf("phoneoff.wav") < stLog.IndexOf("phoneon.wav"), stLog);
                 Assert.Equal(LINEEQUIPSTATE.FULL, Radio());

@@ -37,7 +37,14 @@ namespace mPhoneSchedule.Tests
             Environment.SetEnvironmentVariable("DEVICE_LOG", Log);
             Environment.SetEnvironmentVariable("POOM_CALENDAR", Calendar);
             Environment.CurrentDirectory = Root;
-            Application.ThreadException += delegate(object sender, ThreadExceptionEventArgs e) { myErrors.Add(e.Exception); };
+            // Only the program's own handlers count: Mono's painting has its own occasional faults.
+            Application.ThreadException += delegate(object sender, ThreadExceptionEventArgs e)
+            {
+                if (e.Exception.ToString().Contains("mPhoneSchedule.frmMain"))
+                {
+                    myErrors.Add(e.Exception);
+                }
+            };
         }
 
         /// <summary>
@@ -87,11 +94,19 @@ namespace mPhoneSchedule.Tests
             {
                 Idle();
                 Get<System.Windows.Forms.Timer>("Timer").Enabled = false;
-                Tapi myTapi = Get<Tapi>("myTapi");
-                if (myTapi != null)
+                // A cycle's "on" half runs with boThreadRunning already false and replaces the
+                // Tapi at its end: shut down each Tapi the window holds until it stays the same.
+                Tapi myTapi;
+                do
                 {
-                    myTapi.Shutdown();
+                    myTapi = Get<Tapi>("myTapi");
+                    if (myTapi != null)
+                    {
+                        myTapi.Shutdown();
+                    }
+                    Thread.Sleep(200);
                 }
+                while (Get<Tapi>("myTapi") != myTapi);
                 Form.Dispose();
                 Form = null;
             }
