@@ -857,7 +857,7 @@ namespace mPhoneSchedule
 				// the file is rewritten only when the marker state differs.
 				if (!stContents.EndsWith("m")) 
 				{					
-					stContents = "\"" + Path.GetFullPath(Assembly.GetExecutingAssembly().GetName().CodeBase) + "\"" + " " + "m";
+					stContents = "\"" + Path.GetFullPath(Assembly.GetExecutingAssembly().Location) + "\"" + " " + "m";
 					stContents = Convert.ToString(stContents.Length) + "#" + stContents;
 					File.Delete(stFileName);									
 					StreamWriter sw;
@@ -888,7 +888,7 @@ namespace mPhoneSchedule
 				// gives 8#"\A.exe".
 				if (stContents.EndsWith("m")) 
 				{
-					stContents = "\"" + Path.GetFullPath(Assembly.GetExecutingAssembly().GetName().CodeBase) + "\"";
+					stContents = "\"" + Path.GetFullPath(Assembly.GetExecutingAssembly().Location) + "\"";
 					stContents = Convert.ToString(stContents.Length) + "#" + stContents;
 					File.Delete(stFileName);									
 					StreamWriter sw;

@@ -333,10 +333,11 @@ namespace mPhoneSchedule.Tests
         {
             using (Phone myPhone = new Phone().Start())
             {
-                Assert.EndsWith("\" m", File.ReadAllText(Phone.Shortcut));
+                string stTarget = "\"" + typeof(frmMain).Assembly.Location + "\"";
+                Assert.Equal((stTarget.Length + 2) + "#" + stTarget + " m", File.ReadAllText(Phone.Shortcut));
                 myPhone.Get<CheckBox>("chkMinimize").Checked = false;
                 myPhone.Restart();
-                Assert.EndsWith("\"", File.ReadAllText(Phone.Shortcut));
+                Assert.Equal(stTarget.Length + "#" + stTarget, File.ReadAllText(Phone.Shortcut));
             }
         }
 
