@@ -404,13 +404,16 @@ namespace mPhoneSchedule {
 		}
 
 		/// <summary>
-		/// Only the FULL equipment state counts as on; every other state shows the phone as off.
+		/// Only the FULL equipment state counts as on; every other state, and a device with no
+		/// cellular line, shows the phone as off.
 		/// </summary>
 		private void myDisplayPhoneStatus() {
 			myInitialiseTAPI();
-			LINEEQUIPSTATE myEquipState;
+			LINEEQUIPSTATE myEquipState = 0;
 			LINERADIOSUPPORT myRadioSupport;
-			NativeTapi.lineGetEquipmentState(myLine.hLine, out myEquipState, out myRadioSupport);
+			if (myLine != null) {
+				NativeTapi.lineGetEquipmentState(myLine.hLine, out myEquipState, out myRadioSupport);
+			}
 			if (myEquipState.ToString() == "FULL") { 
 				boPhoneIsOn = true;
 				lblPhoneStatus.Text = "Phone On";

@@ -34,6 +34,7 @@ namespace mPhoneSchedule
             DateTime dtWakeUpTime;
             string stLabSchedule, stLabReason;
             bool anyPrevious;
+            bool boToday = true, boTomorrow = true;
             string stWhere;
 
             day = Convert.ToUInt16(DateTime.Now.DayOfWeek);
@@ -44,13 +45,13 @@ namespace mPhoneSchedule
 
             localtime = DateTime.Now;
 
-            // Fills the fields with today's on/off times and the locals with the next day's times.
-            // Saturday wraps round to Sunday.
+            // Fills the fields with today's on/off times and the locals with the next day's times,
+            // and notes whether each of the two days is ticked. Saturday wraps round to Sunday.
             uint i = day;
             switch (i)
             {
                 case 0:  //SunDay
-                    bool chkSunday = Convert.ToBoolean(this.chkSun.Checked);
+                    boToday = Convert.ToBoolean(this.chkSun.Checked);
 
                     this.inOnHour = tbxSunOn.Time.Hours;
                     this.inOnMin = tbxSunOn.Time.Minutes;
@@ -58,7 +59,7 @@ namespace mPhoneSchedule
                     this.inOffHour = tbxSunOff.Time.Hours;
                     this.inOffMin = tbxSunOff.Time.Minutes;
 
-                    bool chkMonday = Convert.ToBoolean(this.chkMon.Checked);
+                    boTomorrow = Convert.ToBoolean(this.chkMon.Checked);
                     monOnHour = tbxMonOn.Time.Hours;
                     monOnMin = tbxMonOn.Time.Minutes;
                     monOffHour = tbxMonOff.Time.Hours;
@@ -66,7 +67,7 @@ namespace mPhoneSchedule
 
                     break;
                 case 1:  //Monday
-                    bool chkMonday2 = Convert.ToBoolean(this.chkMon.Checked);
+                    boToday = Convert.ToBoolean(this.chkMon.Checked);
 
                     this.inOnHour = tbxMonOn.Time.Hours;
                     this.inOnMin = tbxMonOn.Time.Minutes;
@@ -74,7 +75,7 @@ namespace mPhoneSchedule
                     this.inOffHour = tbxMonOff.Time.Hours;
                     this.inOffMin = tbxMonOff.Time.Minutes;
 
-                    bool chkTuesday = Convert.ToBoolean(this.chkTue.Checked);
+                    boTomorrow = Convert.ToBoolean(this.chkTue.Checked);
                     monOnHour = tbxTueOn.Time.Hours;
                     monOnMin = tbxTueOn.Time.Minutes;
                     monOffHour = tbxTueOff.Time.Hours;
@@ -82,7 +83,7 @@ namespace mPhoneSchedule
 
                     break;
                 case 2:  //Tuesday
-                    bool chkTuesday2 = Convert.ToBoolean(this.chkTue.Checked);
+                    boToday = Convert.ToBoolean(this.chkTue.Checked);
 
                     this.inOnHour = tbxTueOn.Time.Hours;
                     this.inOnMin = tbxTueOn.Time.Minutes;
@@ -90,14 +91,14 @@ namespace mPhoneSchedule
                     this.inOffHour = tbxTueOff.Time.Hours;
                     this.inOffMin = tbxTueOff.Time.Minutes;
 
-                    bool chkWednesday = System.Convert.ToBoolean(this.chkWed.Checked);
+                    boTomorrow = System.Convert.ToBoolean(this.chkWed.Checked);
                     monOnHour = tbxWedOn.Time.Hours;
                     monOnMin = tbxWedOn.Time.Minutes;
                     monOffHour = tbxWedOff.Time.Hours;
                     monOffMin = tbxWedOff.Time.Minutes;
                     break;
                 case 3:  //Wednesday
-                    bool chkWednesday2 = System.Convert.ToBoolean(this.chkWed.Checked);
+                    boToday = System.Convert.ToBoolean(this.chkWed.Checked);
 
                     this.inOnHour = tbxWedOn.Time.Hours;
                     this.inOnMin = tbxWedOn.Time.Minutes;
@@ -105,7 +106,7 @@ namespace mPhoneSchedule
                     this.inOffHour = tbxWedOff.Time.Hours;
                     this.inOffMin = tbxWedOff.Time.Minutes;
 
-                    bool chkThursday = Convert.ToBoolean(this.chkThu.Checked);
+                    boTomorrow = Convert.ToBoolean(this.chkThu.Checked);
                     monOnHour = tbxThuOn.Time.Hours;
                     monOnMin = tbxThuOn.Time.Minutes;
                     monOffHour = tbxThuOff.Time.Hours;
@@ -113,7 +114,7 @@ namespace mPhoneSchedule
                     break;
 
                 case 4: //Thursday
-                    bool chkThursday2 = Convert.ToBoolean(this.chkThu.Checked);
+                    boToday = Convert.ToBoolean(this.chkThu.Checked);
 
                     this.inOnHour = tbxThuOn.Time.Hours;
                     this.inOnMin = tbxThuOn.Time.Minutes;
@@ -121,14 +122,14 @@ namespace mPhoneSchedule
                     this.inOffHour = tbxThuOff.Time.Hours;
                     this.inOffMin = tbxThuOff.Time.Minutes;
 
-                    bool chkFriday = Convert.ToBoolean(this.chkFri.Checked);
+                    boTomorrow = Convert.ToBoolean(this.chkFri.Checked);
                     monOnHour = tbxFriOn.Time.Hours;
                     monOnMin = tbxFriOn.Time.Minutes;
                     monOffHour = tbxFriOff.Time.Hours;
                     monOffMin = tbxFriOff.Time.Minutes;
                     break;
                 case 5:  //Friday
-                    bool chkFriday2 = Convert.ToBoolean(this.chkFri.Checked);
+                    boToday = Convert.ToBoolean(this.chkFri.Checked);
 
                     this.inOnHour = tbxFriOn.Time.Hours;
                     this.inOnMin = tbxFriOn.Time.Minutes;
@@ -136,21 +137,21 @@ namespace mPhoneSchedule
                     this.inOffHour = tbxFriOff.Time.Hours;
                     this.inOffMin = tbxFriOff.Time.Minutes;
 
-                    bool chkSaturday = Convert.ToBoolean(this.chkSat.Checked);
+                    boTomorrow = Convert.ToBoolean(this.chkSat.Checked);
                     monOnHour = tbxSatOn.Time.Hours;
                     monOnMin = tbxSatOn.Time.Minutes;
                     monOffHour = tbxSatOff.Time.Hours;
                     monOffMin = tbxSatOff.Time.Minutes;
                     break;
                 case 6:  //Saturday
-                    bool chkSaturday2 = Convert.ToBoolean(this.chkSat.Checked);
+                    boToday = Convert.ToBoolean(this.chkSat.Checked);
 
                     this.inOnHour = tbxSatOn.Time.Hours;
                     this.inOnMin = tbxSatOn.Time.Minutes;
 
                     this.inOffHour = tbxSatOff.Time.Hours;
                     this.inOffMin = tbxSatOff.Time.Minutes;
-                    bool chkSunday2 = Convert.ToBoolean(this.chkSun.Checked);
+                    boTomorrow = Convert.ToBoolean(this.chkSun.Checked);
                     monOnHour = tbxSunOn.Time.Hours;
                     monOnMin = tbxSunOn.Time.Minutes;
                     monOffHour = tbxSunOff.Time.Hours;
@@ -215,6 +216,18 @@ namespace mPhoneSchedule
 
             inTimeOffTomorrow = (monOffHour * 60) + monOffMin;
 
+            // An unticked day has no switch times: today's then count as past, so the next day's
+            // are used, and an unticked next day gives none.
+            if (!boToday)
+            {
+                inTimeOnForSchedule = 0;
+                inTimeOffForSchedule = 0;
+            }
+            if (!boTomorrow)
+            {
+                inTimeOnTomorrow = inTimeOffTomorrow;
+            }
+
             // Taken again here, so it can differ from localtime if the minute changes while the
             // method runs.
             inTimeNow = (DateTime.Now.Hour * 60) + DateTime.Now.Minute;
@@ -237,14 +250,16 @@ namespace mPhoneSchedule
                 {
                     // The stored return time is read by position: characters 0-1 are the hour and
                     // 3-4 are the minute. The character between them is not read, so "07:45" gives
-                    // 7 and 45. The time is always placed on today's date.
+                    // 7 and 45. The date after them is the day the period ends; a value without
+                    // one is placed on today's date.
                     inPhoneHrOff = System.Convert.ToInt16(stPhoneOffUntil.Substring(0, 2));
                     inPhoneMinOff = System.Convert.ToInt16(stPhoneOffUntil.Substring(3, 2));
+                    DateTime dtOffDay = (stPhoneOffUntil.Length > 6) ? Convert.ToDateTime(stPhoneOffUntil.Substring(6)) : DateTime.Now;
 
-                    stPhoneOff.wYear = System.Convert.ToUInt16(DateTime.Now.Year);
-                    stPhoneOff.wMonth = System.Convert.ToUInt16(DateTime.Now.Month);
-                    stPhoneOff.wDayOfWeek = System.Convert.ToUInt16(DateTime.Now.DayOfWeek);
-                    stPhoneOff.wDay = System.Convert.ToUInt16(DateTime.Now.Day);
+                    stPhoneOff.wYear = System.Convert.ToUInt16(dtOffDay.Year);
+                    stPhoneOff.wMonth = System.Convert.ToUInt16(dtOffDay.Month);
+                    stPhoneOff.wDayOfWeek = System.Convert.ToUInt16(dtOffDay.DayOfWeek);
+                    stPhoneOff.wDay = System.Convert.ToUInt16(dtOffDay.Day);
                     stPhoneOff.wHour = System.Convert.ToUInt16(inPhoneHrOff);
                     stPhoneOff.wMinute = System.Convert.ToUInt16(inPhoneMinOff);
                     stPhoneOff.wSecond = System.Convert.ToUInt16(0);
@@ -258,7 +273,8 @@ namespace mPhoneSchedule
 
             // Work out what unit should do next for initial screen display
             stWakeUpTime = new SystemTime();
-            dtWakeUpTime = new DateTime();
+            // With no switch time from the timetable, any meeting comes earlier.
+            dtWakeUpTime = DateTime.MaxValue;
             stLabSchedule = "";
             stLabReason = "";
 
@@ -426,7 +442,7 @@ namespace mPhoneSchedule
                                 else
                                 {
                                     // Appt is on another day
-                                    stLabSchedule = "Schedule: Off " + dtWakeUpTime.ToShortDateString() + " at " + dtWakeUpTime.ToShortDateString() + " " + dtWakeUpTime.ToShortTimeString();
+                                    stLabSchedule = "Schedule: Off " + dtWakeUpTime.ToShortDateString() + " at " + dtWakeUpTime.ToShortTimeString();
                                 }
 
                                 // Longer subjects are cut to 18 characters plus "..", so the shown
@@ -535,7 +551,7 @@ namespace mPhoneSchedule
                                 else
                                 {
                                     // Appt is on another day
-                                    stLabSchedule = "Schedule: On " + dtWakeUpTime.ToShortDateString() + " at " + dtWakeUpTime.ToShortDateString() + " " + dtWakeUpTime.ToShortTimeString();
+                                    stLabSchedule = "Schedule: On " + dtWakeUpTime.ToShortDateString() + " at " + dtWakeUpTime.ToShortTimeString();
                                 }
 
                                 // The same cut applies as for meeting starts, keeping the reason

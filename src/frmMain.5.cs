@@ -386,7 +386,7 @@ namespace mPhoneSchedule
 				
 				// Phone off until
 				inEntry = myRegistry.ReadDWord(inRKey, "PhoneOff");
-				// A value of 1 means a timed switch-off is in effect, and the stored "HH:MM" is
+				// A value of 1 means a timed switch-off is in effect, and the stored until time is
 				// shown as it is. Any other value clears both entries and marks the schedule as
 				// updating.
 				if (inEntry == 1) 
@@ -510,7 +510,6 @@ namespace mPhoneSchedule
 				
 				myRegistry.CloseKey(inRKey);
 			} 
-			myRegistry.CloseKey(inRKey);
 		}
 		// functions to control application
 
@@ -521,10 +520,13 @@ namespace mPhoneSchedule
 			
 			// turn phone on
 			
-			OpenNETCF.Tapi.LINEEQUIPSTATE eqstate;
+			OpenNETCF.Tapi.LINEEQUIPSTATE eqstate = 0;
 			OpenNETCF.Tapi.LINERADIOSUPPORT radiosupport;
-			OpenNETCF.Tapi.NativeTapi.lineGetEquipmentState(myLine.hLine,
-				out eqstate, out radiosupport);
+			if (myLine != null)
+			{
+				OpenNETCF.Tapi.NativeTapi.lineGetEquipmentState(myLine.hLine,
+					out eqstate, out radiosupport);
+			}
 
 			// The equipment state is compared by its enum name. When the radio already reports
 			// FULL, the whole power-up block is skipped, including the PIN and registration steps,
@@ -625,10 +627,13 @@ namespace mPhoneSchedule
 		{
 			boTurnPhoneOff = false;
 			// turn phone off			
-			OpenNETCF.Tapi.LINEEQUIPSTATE eqstate;
+			OpenNETCF.Tapi.LINEEQUIPSTATE eqstate = 0;
 			OpenNETCF.Tapi.LINERADIOSUPPORT radiosupport;
-			OpenNETCF.Tapi.NativeTapi.lineGetEquipmentState(myLine.hLine,
-				out eqstate, out radiosupport);
+			if (myLine != null)
+			{
+				OpenNETCF.Tapi.NativeTapi.lineGetEquipmentState(myLine.hLine,
+					out eqstate, out radiosupport);
+			}
 
 			// This is the same check, made for the MINIMUM state. The Bluetooth step below runs
 			// either way.
@@ -673,11 +678,12 @@ namespace mPhoneSchedule
 		/// <summary>
 		/// Off and on run one after the other on the same worker thread. myPhoneOff already clears
 		/// boMinAfter, so minimising happens once, after the off step, and not again after the on
-		/// step.
+		/// step. It also clears boThreadRunning, which is set again for the on step.
 		/// </summary>
 		void myPhoneOffOn()
 		{
 			myPhoneOff();
+			boThreadRunning = true;
 			myPhoneOn();
 		}
 		/// <summary>
@@ -723,9 +729,8 @@ namespace mPhoneSchedule
 		}
 		/// <summary>
 		/// Turns the phone off now and stores, under PhoneOffUntil, the local clock time inMins
-		/// minutes ahead as "HH:MM". Only the hour and minute are kept, so the date is lost. At
-		/// 23:50 with inMins 30 the stored value is "00:20", and any span of 24 hours or more wraps
-		/// round.
+		/// minutes ahead as "HH:MM" followed by a space and its short date, so a period that runs
+		/// past midnight keeps its day. At 23:50 with inMins 30 the value starts "00:20".
 		/// </summary>
 		void myPhoneOffXMins(int inMins)
 		{
@@ -744,12 +749,10 @@ namespace mPhoneSchedule
 				// Zero-padding keeps the value readable by the fixed-position parse in
 				// myLoadRegistry, so 7:05 is written as "07:05".
 				if (stHr.Length < 2) stHr = "0" + stHr;
-				mDT = DateTime.Now;
-				mDT = mDT.AddMinutes(System.Convert.ToDouble(inMins));
 				stMin = mDT.Minute.ToString();
 				if (stMin.Length < 2) stMin = "0" + stMin;
 				stTime = stHr + ":" + stMin;
-				myRegistry.WriteString(inRKey, "PhoneOffUntil", "REG_SZ", stTime);
+				myRegistry.WriteString(inRKey, "PhoneOffUntil", "REG_SZ", stTime + " " + mDT.ToShortDateString());
 				myRegistry.CloseKey(inRKey);
 				lblSchedule.Text = "Schedule: On at " + stTime;
 			}

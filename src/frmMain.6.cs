@@ -231,11 +231,13 @@ namespace mPhoneSchedule
                             // leaves PhoneOff set.
                             int myFUHour = Convert.ToInt16(myPhoneOffUntil.Substring(0, 2));
                             int myFUMin = Convert.ToInt16(myPhoneOffUntil.Substring(3, 2));
-                            // Both sides are minutes since midnight, so 23:15 is 1395. The date is
-                            // not part of the test, so any until-time at or before the current
-                            // time of day ends the period on this tick.
+                            // Both sides are minutes since midnight, so 23:15 is 1395. A date
+                            // stored after the time keeps the period until that day, and a past
+                            // one ends it; on that day, or with no date, any until-time at or
+                            // before the current time of day ends the period on this tick.
                             int myUntil = (myFUHour * 60) + myFUMin;
-                            if (myUntil <= myNow)
+                            DateTime myUntilDay = (myPhoneOffUntil.Length > 6) ? Convert.ToDateTime(myPhoneOffUntil.Substring(6)) : DateTime.Today;
+                            if ((myUntilDay < DateTime.Today) || ((myUntilDay == DateTime.Today) && (myUntil <= myNow)))
                             {
                                 lblSchedule.Text = "Schedule: Updating...";
                                 boMinAfter = true;

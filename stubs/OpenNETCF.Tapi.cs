@@ -85,7 +85,10 @@ namespace OpenNETCF.Tapi
         public delegate void MessageHandler(LINEMESSAGE msg);
         public event MessageHandler LineMessage;
 
-        private static readonly string[] stLineNames = { "IrDA Line", "Cellular Line", "VoIP Line" };
+        /// <summary>
+        /// The phone's lines; a test may take the cellular one away.
+        /// </summary>
+        public static string[] LineNames = { "IrDA Line", "Cellular Line", "VoIP Line" };
         private static readonly List<Tapi> myTapis = new List<Tapi>();
         internal static LINEEQUIPSTATE myRadio = LINEEQUIPSTATE.FULL;
         private int inDevices = 0;
@@ -97,7 +100,7 @@ namespace OpenNETCF.Tapi
 
         public void Initialize()
         {
-            inDevices = stLineNames.Length;
+            inDevices = LineNames.Length;
             lock (myTapis)
             {
                 myTapis.Add(this);
@@ -116,7 +119,7 @@ namespace OpenNETCF.Tapi
         public int GetDevCaps(int i, out LINEDEVCAPS caps)
         {
             caps = new LINEDEVCAPS();
-            caps.LineName = stLineNames[i];
+            caps.LineName = LineNames[i];
             return 0;
         }
 

@@ -48,6 +48,21 @@ namespace mPhoneSchedule.Tests
                 Assert.Equal("Phone Off", myPhone.Text("lblPhoneStatus"));
                 Assert.Equal(6, myPhone.Get<TabControl>("tabControl1").TabPages.Count);
             }
+            string[] stLines = Tapi.LineNames;
+            Tapi.LineNames = new string[] { "IrDA Line" };
+            try
+            {
+                using (Phone myPhone = new Phone().Start())
+                {
+                    Assert.Equal("Phone Off", myPhone.Text("lblPhoneStatus"));
+                    myPhone.Get<Button>("btnPhoneOn").PerformClick();
+                    myPhone.Idle();
+                }
+            }
+            finally
+            {
+                Tapi.LineNames = stLines;
+            }
         }
 
         [Fact]
@@ -227,13 +242,20 @@ namespace mPhoneSchedule.Tests
                 string stUntil = DateTime.Now.AddMinutes(30).ToString("HH:mm");
                 Assert.Equal(LINEEQUIPSTATE.MINIMUM, Radio());
                 Assert.Equal(1, Phone.Setting("PhoneOff"));
-                Assert.Equal(stUntil, Phone.Setting("PhoneOffUntil"));
+                Assert.Equal(stUntil + " " + DateTime.Now.AddMinutes(30).ToShortDateString(), Phone.Setting("PhoneOffUntil"));
                 Assert.Equal("Schedule: On at " + stUntil, myPhone.Text("lblSchedule"));
                 Assert.Equal("Reason: Phone temporarily turned off", myPhone.Text("lblReason"));
                 Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\" + Phone.AppKey, "PhoneOffUntil", myNow.ToString());
                 myPhone.Tick();
                 Assert.Equal(LINEEQUIPSTATE.FULL, Radio());
                 Assert.Equal(0, Phone.Setting("PhoneOff"));
+                // Off past midnight, until a time of day already past today.
+                ThisMinute(true);
+                myPhone.Call("myPhoneOffXMins", 24 * 60 - 1);
+                myPhone.Idle();
+                myPhone.Tick();
+                Assert.Equal(LINEEQUIPSTATE.MINIMUM, Radio());
+                Assert.Contains(" " + DateTime.Today.AddDays(1).ToString("yyyy-MM-dd") + " ", Phone.DeviceLog().Split('\n').Last(l => l.StartsWith("CeRunAppAtTime")));
             }
         }
 
@@ -255,7 +277,7 @@ namespace mPhoneSchedule.Tests
                     myButton.PerformClick();
                     myPhone.Idle();
                     Assert.Equal(LINEEQUIPSTATE.MINIMUM, Radio());
-                    Assert.Equal(dtUntil.ToString("HH:mm"), Phone.Setting("PhoneOffUntil"));
+                    Assert.Equal(dtUntil.ToString("HH:mm") + " " + dtUntil.ToShortDateString(), Phone.Setting("PhoneOffUntil"));
                 }
             }
         }

@@ -94,8 +94,9 @@ namespace mPhoneSchedule.Tests
             {
                 Idle();
                 Get<System.Windows.Forms.Timer>("Timer").Enabled = false;
-                // A cycle's "on" half runs with boThreadRunning already false and replaces the
-                // Tapi at its end: shut down each Tapi the window holds until it stays the same.
+                // A phone thread replaces the Tapi at its end, and a cycle clears boThreadRunning
+                // for a moment between its halves: shut down each Tapi the window holds until it
+                // stays the same.
                 Tapi myTapi;
                 do
                 {

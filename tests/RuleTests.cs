@@ -35,13 +35,16 @@ namespace mPhoneSchedule.Tests
         }
 
         [Fact]
-        public void WakeUpTakesTomorrowsTimesOnceTodaysArePast()
+        public void WakeUpTakesTomorrowsTimesOnceTodaysArePastOrUnticked()
         {
             using (Phone myPhone = new Phone().Start())
             {
+                JobTests.ThisMinute(true);
                 string stToday = stDays[(int)DateTime.Today.DayOfWeek];
                 string stTomorrow = stDays[(int)DateTime.Today.AddDays(1).DayOfWeek];
                 myPhone.Get<CheckBox>("chkUseMonForAllDays").Checked = false;
+                myPhone.Get<CheckBox>("chk" + stToday).Checked = true;
+                myPhone.Get<CheckBox>("chk" + stTomorrow).Checked = true;
                 myPhone.Get<TimeBox>("tbx" + stToday + "On").Time = new Time(0, 0);
                 myPhone.Get<TimeBox>("tbx" + stToday + "Off").Time = new Time(0, 0);
                 myPhone.Get<TimeBox>("tbx" + stTomorrow + "On").Time = new Time(7, 30);
@@ -51,6 +54,16 @@ namespace mPhoneSchedule.Tests
                 myPhone.Get<TimeBox>("tbx" + stTomorrow + "On").Time = new Time(23, 0);
                 myPhone.Get<TimeBox>("tbx" + stTomorrow + "Off").Time = new Time(6, 0);
                 Assert.Equal("Schedule: Off tomorrow at 06:00", myPhone.Text("lblSchedule"));
+                DateTime dtLater = DateTime.Now.AddMinutes(2);
+                myPhone.Get<TimeBox>("tbx" + stToday + "Off").Time = new Time(dtLater.Hour, dtLater.Minute);
+                Assert.StartsWith("Schedule: Off at ", myPhone.Text("lblSchedule"));
+                myPhone.Get<CheckBox>("chk" + stToday).Checked = false;
+                Assert.Equal("Schedule: Off tomorrow at 06:00", myPhone.Text("lblSchedule"));
+                DateTime dtTrip = DateTime.Today.AddDays(3).AddHours(10);
+                File.WriteAllText(Phone.Calendar, dtTrip.ToString("yyyy-MM-dd HH:mm") + "|" + dtTrip.AddHours(2).ToString("yyyy-MM-dd HH:mm") + "|2|false|Trip");
+                myPhone.Get<CheckBox>("chk" + stTomorrow).Checked = false;
+                Assert.Equal("Reason: Meeting starts (Trip)", myPhone.Text("lblReason"));
+                Assert.EndsWith(" " + dtTrip.ToString("yyyy-MM-dd HH:mm") + "\n", Phone.DeviceLog());
             }
         }
 
