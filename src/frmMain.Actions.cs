@@ -415,7 +415,7 @@ namespace mPhoneSchedule
 					radBluetoothDiscoverable.Enabled = false;
 				}
 				inEntry = myRegistry.ReadDWord(inRKey, "BluetoothMode");
-				if (inEntry == 2) 
+				if (inEntry == (int)RadioMode.Discoverable) 
 				{					
 					radBluetoothOn.Checked = false;
 					radBluetoothDiscoverable.Checked = true;					
@@ -594,7 +594,7 @@ namespace mPhoneSchedule
 					// Mode 2 means discoverable. Every other value, including 0, falls back to
 					// connectable, which is the same mapping myLoadRegistry uses for the radio
 					// buttons.
-					if (inBluetoothMode == 2) 
+					if (inBluetoothMode == (int)RadioMode.Discoverable) 
 					{
 						BthSetMode(RadioMode.Discoverable);
 					} 
@@ -845,9 +845,9 @@ namespace mPhoneSchedule
 			try 
 			{
 				StringBuilder sb = new StringBuilder();
-				// The folder is the one SHGetSpecialFolderPath returns for 0x7. The shortcut name
-				// must match the one myDisableMinimize edits.
-				SHGetSpecialFolderPath(0, sb, 0x7, 0);		
+				// The folder is the one SHGetSpecialFolderPath returns for CSIDL_STARTUP. The shortcut
+				// name must match the one myDisableMinimize edits.
+				SHGetSpecialFolderPath(0, sb, CSIDL_STARTUP, 0);		
 				string stFileName = sb.ToString() + "\\mPhoneSchedule.lnk";		
 				StreamReader sR = null;
 				sR = new StreamReader(stFileName);
@@ -880,7 +880,7 @@ namespace mPhoneSchedule
 			try 
 			{
 				StringBuilder sb = new StringBuilder();
-				SHGetSpecialFolderPath(0, sb, 0x7, 0);		
+				SHGetSpecialFolderPath(0, sb, CSIDL_STARTUP, 0);		
 				string stFileName = sb.ToString() + "\\mPhoneSchedule.lnk";
 				StreamReader sR = null;
 				sR = new StreamReader(stFileName);

@@ -473,7 +473,7 @@ namespace mPhoneSchedule {
 						btnDiscoverable.Enabled = false;
 					}
 				}
-				else if (myMode == 0) {
+				else if (myMode == RadioMode.PowerOff) {
 					if (boLicensed == true) {
 						lblBluetooth.Text = "Bluetooth: Off";
 						mnuToolsBluetoothOn.Enabled = true;
@@ -535,7 +535,7 @@ namespace mPhoneSchedule {
 							btnDiscoverable.Enabled = false;
 						}
 					}
-					else if (myMode == 0) {
+					else if (myMode == RadioMode.PowerOff) {
 						lblBluetooth.Text = "Bluetooth: Off";
 						if (boLicensed == true) {
 							mnuToolsBluetoothOn.Enabled = true;
@@ -613,46 +613,47 @@ namespace mPhoneSchedule {
 
 		private void myScreenOn(object sender, System.EventArgs e) {
 			try {
-				uint dwRetVal=(uint)GetDC((IntPtr)0);
-				int iEscapeCode = (int)8;
+				IntPtr hDC = GetDC(IntPtr.Zero);
+				int iEscapeCode = QUERYESCSUPPORT;
 				//System.Runtime.InteropServices.Marshal.SizeOf(iEscapeCode) returns the marshalled size in bytes of the specified int object.
-				if (ExtEscape((IntPtr) dwRetVal,(int)8,System.Runtime.InteropServices.Marshal.SizeOf(iEscapeCode),ref iEscapeCode,(int)0,(IntPtr) 0)!=(IntPtr)0)
+				if (ExtEscape(hDC, QUERYESCSUPPORT, System.Runtime.InteropServices.Marshal.SizeOf(iEscapeCode), ref iEscapeCode, 0, IntPtr.Zero) != IntPtr.Zero)
 				{
 					//DeviceDispatchState.FullPower=1 ———> Device is on and functioning normally.
 					//DisplayControlOption.SwitchOn=1 ———> Override and turn on device's LCD or other display.
 					//DeviceIdleAlgorithm.UseDefault=0 ———> Allow device driver to choose best idle algorithm.
 					int[] iInputBuffer	= new int[3];
 					// The first int holds the buffer's own size in bytes: 3 × 4 = 12.
-					iInputBuffer[0]		= (int) 3*System.Runtime.InteropServices.Marshal.SizeOf(typeof(int)); //Size in bytes of buffer
-					iInputBuffer[1]		= (int) 1;		//FullPower (1) <= DisplayControlOption.SetMinFullPower <= DisplayStandby(2) 
-					iInputBuffer[2]		= (int) 1;		//SwitchOn (1) <= DisplayControlOption.SetMinFullPower <= SwitchOff(4) 
-					ExtEscape((IntPtr) dwRetVal,(int)SETPOWERMANAGEMENT,iInputBuffer[0],iInputBuffer,(int)0,(IntPtr) 0);
+					iInputBuffer[0]		= 3*System.Runtime.InteropServices.Marshal.SizeOf(typeof(int)); //Size in bytes of buffer
+					iInputBuffer[1]		= 1;		//FullPower (1) <= DisplayControlOption.SetMinFullPower <= DisplayStandby(2) 
+					iInputBuffer[2]		= (int)VIDEO_POWER_STATE.VideoPowerOn;		//SwitchOn (1) <= DisplayControlOption.SetMinFullPower <= SwitchOff(4) 
+					ExtEscape(hDC, SETPOWERMANAGEMENT, iInputBuffer[0], iInputBuffer, 0, IntPtr.Zero);
 				}
-				ReleaseDC(IntPtr.Zero, (IntPtr) dwRetVal);
+				ReleaseDC(IntPtr.Zero, hDC);
 			}
 			catch { }
 		}
 
 		/// <summary>
-		/// Same sequence as myScreenOn except the third buffer value is 4 rather than 1.
+		/// Same sequence as myScreenOn except the third buffer value is VideoPowerOff rather than
+		/// VideoPowerOn.
 		/// </summary>
 		private void myScreenOff(object sender, System.EventArgs e) {
 			try {
-			uint dwRetVal=(uint)GetDC((IntPtr)0);
-			int iEscapeCode = (int)8;
+			IntPtr hDC = GetDC(IntPtr.Zero);
+			int iEscapeCode = QUERYESCSUPPORT;
 			//System.Runtime.InteropServices.Marshal.SizeOf(iEscapeCode) returns the marshalled size in bytes of the specified int object.
-			if (ExtEscape((IntPtr) dwRetVal,(int)8,System.Runtime.InteropServices.Marshal.SizeOf(iEscapeCode),ref iEscapeCode,(int)0,(IntPtr) 0)!=(IntPtr)0)
+			if (ExtEscape(hDC, QUERYESCSUPPORT, System.Runtime.InteropServices.Marshal.SizeOf(iEscapeCode), ref iEscapeCode, 0, IntPtr.Zero) != IntPtr.Zero)
 			{
 				//DeviceDispatchState.FullPower=1 ———> Device is on and functioning normally.
 				//DisplayControlOption.SwitchOn=1 ———> Override and turn on device's LCD or other display.
 				//DeviceIdleAlgorithm.UseDefault=0 ———> Allow device driver to choose best idle algorithm.
 				int[] iInputBuffer	= new int[3];
-				iInputBuffer[0]		= (int) 3*System.Runtime.InteropServices.Marshal.SizeOf(typeof(int)); //Size in bytes of buffer
-				iInputBuffer[1]		= (int) 1;		//FullPower (1) <= DisplayControlOption.SetMinFullPower <= DisplayStandby(2) 
-				iInputBuffer[2]		= (int) 4;		//SwitchOn (1) <= DisplayControlOption.SetMinFullPower <= SwitchOff(4) 
-				ExtEscape((IntPtr) dwRetVal,(int)SETPOWERMANAGEMENT,iInputBuffer[0],iInputBuffer,(int)0,(IntPtr) 0);
+				iInputBuffer[0]		= 3*System.Runtime.InteropServices.Marshal.SizeOf(typeof(int)); //Size in bytes of buffer
+				iInputBuffer[1]		= 1;		//FullPower (1) <= DisplayControlOption.SetMinFullPower <= DisplayStandby(2) 
+				iInputBuffer[2]		= (int)VIDEO_POWER_STATE.VideoPowerOff;		//SwitchOn (1) <= DisplayControlOption.SetMinFullPower <= SwitchOff(4) 
+				ExtEscape(hDC, SETPOWERMANAGEMENT, iInputBuffer[0], iInputBuffer, 0, IntPtr.Zero);
 				}
-				ReleaseDC(IntPtr.Zero, (IntPtr) dwRetVal);
+				ReleaseDC(IntPtr.Zero, hDC);
 			}
 			catch { }
 		}
