@@ -721,7 +721,7 @@ namespace mPhoneSchedule
 			{
 				// The DWORD is passed to WriteString as a one-character string whose character
 				// code is the value, so false writes 0 and true writes 1.
-				myRegistry.WriteString(inRKey, "PhoneOff", "REG_DWORD", Convert.ToString(Convert.ToChar(Convert.ToInt32(false))));
+				myRegistry.WriteString(inRKey, "PhoneOff", "REG_DWORD", Convert.ToString(Convert.ToChar(0)));
 				myRegistry.WriteString(inRKey, "PhoneOffUntil", "REG_SZ", "");
 				myRegistry.CloseKey(inRKey);
 				lblSchedule.Text = "Schedule: Updating...";
@@ -741,10 +741,10 @@ namespace mPhoneSchedule
 			{
 				//	set registry phone off and phone on at time
 				myPhoneOffThread();
-				myRegistry.WriteString(inRKey, "PhoneOff", "REG_DWORD", Convert.ToString(Convert.ToChar(Convert.ToInt32(true))));
+				myRegistry.WriteString(inRKey, "PhoneOff", "REG_DWORD", Convert.ToString(Convert.ToChar(1)));
 				string stHr, stMin, stTime;
 				DateTime mDT = DateTime.Now;
-				mDT = mDT.AddMinutes(System.Convert.ToDouble(inMins));
+				mDT = mDT.AddMinutes(inMins);
 				stHr = mDT.Hour.ToString();
 				// Zero-padding keeps the value readable by the fixed-position parse in
 				// myLoadRegistry, so 7:05 is written as "07:05".
@@ -986,12 +986,12 @@ namespace mPhoneSchedule
 				// means each day has its own schedule, matching the test in myLoadRegistry.
 				if (chkUseMonForAllDays.Checked) 
 				{
-					string stDNUMForAll = Convert.ToString(Convert.ToChar(Convert.ToInt32(false)));
+					string stDNUMForAll = Convert.ToString(Convert.ToChar(0));
 					myRegistry.WriteString(inRKey, "DoNotUseMonForAll", "REG_DWORD", stDNUMForAll);
 				} 
 				else 
 				{
-					string stDNUMForAll = Convert.ToString(Convert.ToChar(Convert.ToInt32(true)));
+					string stDNUMForAll = Convert.ToString(Convert.ToChar(1));
 					myRegistry.WriteString(inRKey, "DoNotUseMonForAll", "REG_DWORD",stDNUMForAll);
 				}
 				myRegistry.CloseKey(inRKey);

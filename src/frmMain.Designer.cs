@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 using Microsoft.WindowsCE.Forms;
-using System.Windows.Forms;
 
 namespace mPhoneSchedule
 {

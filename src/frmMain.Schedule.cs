@@ -142,49 +142,49 @@ namespace mPhoneSchedule
                 switch (myDay)
                 {
                     case 0: //Sunday
-                        boDo = Convert.ToBoolean(chkSun.Checked);
+                        boDo = chkSun.Checked;
                         inOnHour = tbxSunOn.Time.Hours;
                         inOnMin = tbxSunOn.Time.Minutes;
                         inOffHour = tbxSunOff.Time.Hours;
                         inOffMin = tbxSunOff.Time.Minutes;
                         break;
                     case 1: //Monday
-                        boDo = Convert.ToBoolean(chkMon.Checked);
+                        boDo = chkMon.Checked;
                         inOnHour = tbxMonOn.Time.Hours;
                         inOnMin = tbxMonOn.Time.Minutes;
                         inOffHour = tbxMonOff.Time.Hours;
                         inOffMin = tbxMonOff.Time.Minutes;
                         break;
                     case 2: //Tuesday
-                        boDo = Convert.ToBoolean(chkTue.Checked);
+                        boDo = chkTue.Checked;
                         inOnHour = tbxTueOn.Time.Hours;
                         inOnMin = tbxTueOn.Time.Minutes;
                         inOffHour = tbxTueOff.Time.Hours;
                         inOffMin = tbxTueOff.Time.Minutes;
                         break;
                     case 3: //Wednesday
-                        boDo = Convert.ToBoolean(chkWed.Checked);
+                        boDo = chkWed.Checked;
                         inOnHour = tbxWedOn.Time.Hours;
                         inOnMin = tbxWedOn.Time.Minutes;
                         inOffHour = tbxWedOff.Time.Hours;
                         inOffMin = tbxWedOff.Time.Minutes;
                         break;
                     case 4: //Thursday
-                        boDo = Convert.ToBoolean(chkThu.Checked);
+                        boDo = chkThu.Checked;
                         inOnHour = tbxThuOn.Time.Hours;
                         inOnMin = tbxThuOn.Time.Minutes;
                         inOffHour = tbxThuOff.Time.Hours;
                         inOffMin = tbxThuOff.Time.Minutes;
                         break;
                     case 5: //Friday
-                        boDo = Convert.ToBoolean(chkFri.Checked);
+                        boDo = chkFri.Checked;
                         inOnHour = tbxFriOn.Time.Hours;
                         inOnMin = tbxFriOn.Time.Minutes;
                         inOffHour = tbxFriOff.Time.Hours;
                         inOffMin = tbxFriOff.Time.Minutes;
                         break;
                     case 6: //Saturday
-                        boDo = Convert.ToBoolean(chkSat.Checked);
+                        boDo = chkSat.Checked;
                         inOnHour = tbxSatOn.Time.Hours;
                         inOnMin = tbxSatOn.Time.Minutes;
                         inOffHour = tbxSatOff.Time.Hours;
@@ -199,7 +199,7 @@ namespace mPhoneSchedule
                 OnST.wDay = Convert.ToUInt16(DateTime.Now.Day);
                 OnST.wHour = Convert.ToUInt16(inOnHour);
                 OnST.wMinute = Convert.ToUInt16(inOnMin);
-                OnST.wSecond = Convert.ToUInt16(0);
+                OnST.wSecond = 0;
                 OnST.wMilliseconds = 0;
                 SystemTime OffST = new SystemTime();
                 OffST.wYear = Convert.ToUInt16(DateTime.Now.Year);
@@ -208,7 +208,7 @@ namespace mPhoneSchedule
                 OffST.wDay = Convert.ToUInt16(DateTime.Now.Day);
                 OffST.wHour = Convert.ToUInt16(inOffHour);
                 OffST.wMinute = Convert.ToUInt16(inOffMin);
-                OffST.wSecond = Convert.ToUInt16(0);
+                OffST.wSecond = 0;
                 OffST.wMilliseconds = 0;
 
                 // myNow counts minutes since midnight; for example, 14:05 gives 845.

@@ -22,8 +22,7 @@ namespace mPhoneSchedule {
 			// Check for any other instances running...
 			IntPtr handle;
 			handle = mPhoneSchedule.frmMain.FindWindow(null, myAppName);
-			int val = handle.ToInt32(); // val contain the HWND of the windows found, 0 if not found.
-			if (val == 0) {
+			if (handle == IntPtr.Zero) {
 				try {
 					// Any exception escaping the message loop is swallowed, so the process simply
 					// ends.
@@ -349,9 +348,8 @@ namespace mPhoneSchedule {
 					LINEDEVCAPS myDevCaps;
 					myTapi.GetDevCaps(i, out myDevCaps);
 					if (myDevCaps.LineName == "Cellular Line") {
-						int myLineCount = i;
 						LINEMEDIAMODE LineMediaModes = LINEMEDIAMODE.INTERACTIVEVOICE | LINEMEDIAMODE.DATAMODEM;
-						myLine = myTapi.CreateLine(myLineCount, LineMediaModes, LINECALLPRIVILEGE.MONITOR | LINECALLPRIVILEGE.OWNER);
+						myLine = myTapi.CreateLine(i, LineMediaModes, LINECALLPRIVILEGE.MONITOR | LINECALLPRIVILEGE.OWNER);
 						// Setting i to NumDevices ends the loop at the first "Cellular Line"; with
 						// no match myLine stays null.
 						i = myTapi.NumDevices;
@@ -769,7 +767,7 @@ namespace mPhoneSchedule {
 			int myNewMins = tbxUntil.Time.Minutes;
 			int myNewTotals = (myNewHrs * 60) + myNewMins;
 			if (myNewTotals > myTotals) {
-				int myNewHours = Convert.ToInt32((myNewTotals - myTotals) / 60);
+				int myNewHours = (myNewTotals - myTotals) / 60;
 				int myNewMinutes = myNewTotals - myTotals - (myNewHours * 60);
 				numForMins.Value = myNewMinutes;
 				numForHours.Value = myNewHours;

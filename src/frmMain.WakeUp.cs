@@ -47,11 +47,10 @@ namespace mPhoneSchedule
 
             // Fills the fields with today's on/off times and the locals with the next day's times,
             // and notes whether each of the two days is ticked. Saturday wraps round to Sunday.
-            uint i = day;
-            switch (i)
+            switch (day)
             {
-                case 0:  //SunDay
-                    boToday = Convert.ToBoolean(this.chkSun.Checked);
+                case 0:  //Sunday
+                    boToday = this.chkSun.Checked;
 
                     this.inOnHour = tbxSunOn.Time.Hours;
                     this.inOnMin = tbxSunOn.Time.Minutes;
@@ -59,7 +58,7 @@ namespace mPhoneSchedule
                     this.inOffHour = tbxSunOff.Time.Hours;
                     this.inOffMin = tbxSunOff.Time.Minutes;
 
-                    boTomorrow = Convert.ToBoolean(this.chkMon.Checked);
+                    boTomorrow = this.chkMon.Checked;
                     monOnHour = tbxMonOn.Time.Hours;
                     monOnMin = tbxMonOn.Time.Minutes;
                     monOffHour = tbxMonOff.Time.Hours;
@@ -67,7 +66,7 @@ namespace mPhoneSchedule
 
                     break;
                 case 1:  //Monday
-                    boToday = Convert.ToBoolean(this.chkMon.Checked);
+                    boToday = this.chkMon.Checked;
 
                     this.inOnHour = tbxMonOn.Time.Hours;
                     this.inOnMin = tbxMonOn.Time.Minutes;
@@ -75,7 +74,7 @@ namespace mPhoneSchedule
                     this.inOffHour = tbxMonOff.Time.Hours;
                     this.inOffMin = tbxMonOff.Time.Minutes;
 
-                    boTomorrow = Convert.ToBoolean(this.chkTue.Checked);
+                    boTomorrow = this.chkTue.Checked;
                     monOnHour = tbxTueOn.Time.Hours;
                     monOnMin = tbxTueOn.Time.Minutes;
                     monOffHour = tbxTueOff.Time.Hours;
@@ -83,7 +82,7 @@ namespace mPhoneSchedule
 
                     break;
                 case 2:  //Tuesday
-                    boToday = Convert.ToBoolean(this.chkTue.Checked);
+                    boToday = this.chkTue.Checked;
 
                     this.inOnHour = tbxTueOn.Time.Hours;
                     this.inOnMin = tbxTueOn.Time.Minutes;
@@ -91,14 +90,14 @@ namespace mPhoneSchedule
                     this.inOffHour = tbxTueOff.Time.Hours;
                     this.inOffMin = tbxTueOff.Time.Minutes;
 
-                    boTomorrow = System.Convert.ToBoolean(this.chkWed.Checked);
+                    boTomorrow = this.chkWed.Checked;
                     monOnHour = tbxWedOn.Time.Hours;
                     monOnMin = tbxWedOn.Time.Minutes;
                     monOffHour = tbxWedOff.Time.Hours;
                     monOffMin = tbxWedOff.Time.Minutes;
                     break;
                 case 3:  //Wednesday
-                    boToday = System.Convert.ToBoolean(this.chkWed.Checked);
+                    boToday = this.chkWed.Checked;
 
                     this.inOnHour = tbxWedOn.Time.Hours;
                     this.inOnMin = tbxWedOn.Time.Minutes;
@@ -106,7 +105,7 @@ namespace mPhoneSchedule
                     this.inOffHour = tbxWedOff.Time.Hours;
                     this.inOffMin = tbxWedOff.Time.Minutes;
 
-                    boTomorrow = Convert.ToBoolean(this.chkThu.Checked);
+                    boTomorrow = this.chkThu.Checked;
                     monOnHour = tbxThuOn.Time.Hours;
                     monOnMin = tbxThuOn.Time.Minutes;
                     monOffHour = tbxThuOff.Time.Hours;
@@ -114,7 +113,7 @@ namespace mPhoneSchedule
                     break;
 
                 case 4: //Thursday
-                    boToday = Convert.ToBoolean(this.chkThu.Checked);
+                    boToday = this.chkThu.Checked;
 
                     this.inOnHour = tbxThuOn.Time.Hours;
                     this.inOnMin = tbxThuOn.Time.Minutes;
@@ -122,14 +121,14 @@ namespace mPhoneSchedule
                     this.inOffHour = tbxThuOff.Time.Hours;
                     this.inOffMin = tbxThuOff.Time.Minutes;
 
-                    boTomorrow = Convert.ToBoolean(this.chkFri.Checked);
+                    boTomorrow = this.chkFri.Checked;
                     monOnHour = tbxFriOn.Time.Hours;
                     monOnMin = tbxFriOn.Time.Minutes;
                     monOffHour = tbxFriOff.Time.Hours;
                     monOffMin = tbxFriOff.Time.Minutes;
                     break;
                 case 5:  //Friday
-                    boToday = Convert.ToBoolean(this.chkFri.Checked);
+                    boToday = this.chkFri.Checked;
 
                     this.inOnHour = tbxFriOn.Time.Hours;
                     this.inOnMin = tbxFriOn.Time.Minutes;
@@ -137,21 +136,21 @@ namespace mPhoneSchedule
                     this.inOffHour = tbxFriOff.Time.Hours;
                     this.inOffMin = tbxFriOff.Time.Minutes;
 
-                    boTomorrow = Convert.ToBoolean(this.chkSat.Checked);
+                    boTomorrow = this.chkSat.Checked;
                     monOnHour = tbxSatOn.Time.Hours;
                     monOnMin = tbxSatOn.Time.Minutes;
                     monOffHour = tbxSatOff.Time.Hours;
                     monOffMin = tbxSatOff.Time.Minutes;
                     break;
                 case 6:  //Saturday
-                    boToday = Convert.ToBoolean(this.chkSat.Checked);
+                    boToday = this.chkSat.Checked;
 
                     this.inOnHour = tbxSatOn.Time.Hours;
                     this.inOnMin = tbxSatOn.Time.Minutes;
 
                     this.inOffHour = tbxSatOff.Time.Hours;
                     this.inOffMin = tbxSatOff.Time.Minutes;
-                    boTomorrow = Convert.ToBoolean(this.chkSun.Checked);
+                    boTomorrow = this.chkSun.Checked;
                     monOnHour = tbxSunOn.Time.Hours;
                     monOnMin = tbxSunOn.Time.Minutes;
                     monOffHour = tbxSunOff.Time.Hours;
@@ -168,7 +167,7 @@ namespace mPhoneSchedule
             onTime.wDay = System.Convert.ToUInt16(DateTime.Now.Day);
             onTime.wHour = System.Convert.ToUInt16(inOnHour);
             onTime.wMinute = System.Convert.ToUInt16(inOnMin);
-            onTime.wSecond = System.Convert.ToUInt16(0);
+            onTime.wSecond = 0;
             onTime.wMilliseconds = 0;
 
             // Times become minutes since midnight so they compare as plain integers. For example,
@@ -182,7 +181,7 @@ namespace mPhoneSchedule
             offTime.wDay = System.Convert.ToUInt16(DateTime.Now.Day);
             offTime.wHour = System.Convert.ToUInt16(inOffHour);
             offTime.wMinute = System.Convert.ToUInt16(inOffMin);
-            offTime.wSecond = System.Convert.ToUInt16(0);
+            offTime.wSecond = 0;
             offTime.wMilliseconds = 0;
 
             localtime = DateTime.Now;
@@ -199,7 +198,7 @@ namespace mPhoneSchedule
             onTimeTomorrow.wDay = System.Convert.ToUInt16(tomorrow.Day);
             onTimeTomorrow.wHour = System.Convert.ToUInt16(monOnHour);
             onTimeTomorrow.wMinute = System.Convert.ToUInt16(monOnMin);
-            onTimeTomorrow.wSecond = System.Convert.ToUInt16(0);
+            onTimeTomorrow.wSecond = 0;
             onTimeTomorrow.wMilliseconds = 0;
 
             inTimeOnTomorrow = (monOnHour * 60) + monOnMin;
@@ -211,7 +210,7 @@ namespace mPhoneSchedule
             offTimeTomorrow.wDay = System.Convert.ToUInt16(tomorrow.Day);
             offTimeTomorrow.wHour = System.Convert.ToUInt16(monOffHour);
             offTimeTomorrow.wMinute = System.Convert.ToUInt16(monOffMin);
-            offTimeTomorrow.wSecond = System.Convert.ToUInt16(0);
+            offTimeTomorrow.wSecond = 0;
             offTimeTomorrow.wMilliseconds = 0;
 
             inTimeOffTomorrow = (monOffHour * 60) + monOffMin;
@@ -237,7 +236,7 @@ namespace mPhoneSchedule
             stPhoneOff = new SystemTime();
             // The flag defaults to 0 (false), so when the registry key cannot be opened the
             // timetable decides.
-            inPhoneOff = System.Convert.ToInt16(false);
+            inPhoneOff = 0;
             stPhoneOffUntil = "";
             key = myRegistry.OpenKey("HKLM", stAppKey);
 
@@ -262,7 +261,7 @@ namespace mPhoneSchedule
                     stPhoneOff.wDay = System.Convert.ToUInt16(dtOffDay.Day);
                     stPhoneOff.wHour = System.Convert.ToUInt16(inPhoneHrOff);
                     stPhoneOff.wMinute = System.Convert.ToUInt16(inPhoneMinOff);
-                    stPhoneOff.wSecond = System.Convert.ToUInt16(0);
+                    stPhoneOff.wSecond = 0;
                     stPhoneOff.wMilliseconds = 0;
                 }
 
@@ -423,7 +422,7 @@ namespace mPhoneSchedule
                                 stWakeUpTime.wHour = System.Convert.ToUInt16(dtApptOff.Hour);
                                 stWakeUpTime.wMinute = System.Convert.ToUInt16(dtApptOff.Minute);
                                 stWakeUpTime.wSecond = System.Convert.ToUInt16(dtApptOff.Second);
-                                stWakeUpTime.wMilliseconds = System.Convert.ToUInt16(0);
+                                stWakeUpTime.wMilliseconds = 0;
                                 dtWakeUpTime = new DateTime(stWakeUpTime.wYear, stWakeUpTime.wMonth, stWakeUpTime.wDay,
                                     stWakeUpTime.wHour, stWakeUpTime.wMinute, stWakeUpTime.wSecond);
 
@@ -448,7 +447,7 @@ namespace mPhoneSchedule
                                 // Longer subjects are cut to 18 characters plus "..", so the shown
                                 // text is at most 20 characters. A 25-character subject shows its
                                 // first 18 characters followed by "..".
-                                if (oMeetingOff.Subject.ToString().Length > 20)
+                                if (oMeetingOff.Subject.Length > 20)
                                 {
                                     stLabReason = "Reason: Meeting starts (" + oMeetingOff.Subject.Substring(0, 18) + "..)";
                                 }
@@ -534,7 +533,7 @@ namespace mPhoneSchedule
                                 stWakeUpTime.wHour = System.Convert.ToUInt16(dtApptOn.Hour);
                                 stWakeUpTime.wMinute = System.Convert.ToUInt16(dtApptOn.Minute);
                                 stWakeUpTime.wSecond = System.Convert.ToUInt16(dtApptOn.Second);
-                                stWakeUpTime.wMilliseconds = System.Convert.ToUInt16(0);
+                                stWakeUpTime.wMilliseconds = 0;
                                 dtWakeUpTime = new DateTime(stWakeUpTime.wYear, stWakeUpTime.wMonth, stWakeUpTime.wDay,
                                     stWakeUpTime.wHour, stWakeUpTime.wMinute, stWakeUpTime.wSecond);
 
@@ -556,7 +555,7 @@ namespace mPhoneSchedule
 
                                 // The same cut applies as for meeting starts, keeping the reason
                                 // label short.
-                                if (oMeetingOn.Subject.ToString().Length > 20)
+                                if (oMeetingOn.Subject.Length > 20)
                                 {
                                     stLabReason = "Reason: Meeting ends (" + oMeetingOn.Subject.Substring(0, 18) + "..)";
                                 }
