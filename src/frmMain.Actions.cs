@@ -694,24 +694,24 @@ namespace mPhoneSchedule
 		{	
 			boThreadRunning = true;
 			myDisableControls();
-			Thread str = new Thread(new ThreadStart(myPhoneOn));
-			str.Start();
+			Thread myThread = new Thread(new ThreadStart(myPhoneOn));
+			myThread.Start();
 		}
 		// thread used when phone turned off
 		void myPhoneOffThread()
 		{
 			boThreadRunning = true;
 			myDisableControls();
-			Thread str = new Thread(new ThreadStart(myPhoneOff));
-			str.Start();
+			Thread myThread = new Thread(new ThreadStart(myPhoneOff));
+			myThread.Start();
 		}	
 		// thread used when phone turned off then on again
 		void myPhoneOffOnThread()
 		{
 			boThreadRunning = true;
 			myDisableControls();
-			Thread str = new Thread(new ThreadStart(myPhoneOffOn));
-			str.Start();
+			Thread myThread = new Thread(new ThreadStart(myPhoneOffOn));
+			myThread.Start();
 		}
 		void myPhoneOffUntilCancel()
 		{

@@ -93,7 +93,7 @@ namespace mPhoneSchedule
         }
         #endregion
 
-        #region Phone Off Click
+        #region PInvoke Structures
         /// <summary>
         /// Field order and 16-bit widths must match the Win32 SYSTEMTIME layout, because the struct
         /// is passed by position with no padding between fields.
@@ -280,8 +280,8 @@ namespace mPhoneSchedule
         {
             // A zero handle means the key did not open. Then neither the registry nor the
             // in-memory flag nor the controls change.
-            uint stKey = myRegistry.OpenKey("HKLM", stAppKey);
-            if (stKey != 0)
+            uint inRKey = myRegistry.OpenKey("HKLM", stAppKey);
+            if (inRKey != 0)
             {
                 if (chkBluetoothScheduleOn.Checked)
                 {
@@ -291,7 +291,7 @@ namespace mPhoneSchedule
                     // The DWORD travels as a one-character string whose character code is the
                     // number to store, so 1 becomes the char with code 1.
                     string stValue = Convert.ToString(Convert.ToChar(1));
-                    myRegistry.WriteString(stKey, "BluetoothSchedule", "REG_DWORD", stValue);
+                    myRegistry.WriteString(inRKey, "BluetoothSchedule", "REG_DWORD", stValue);
                     // With the schedule on, the mode radios are enabled and the status label is
                     // refreshed.
                     myDisplayBluetoothStatus();
@@ -302,7 +302,7 @@ namespace mPhoneSchedule
                     radBluetoothOn.Enabled = false;
                     radBluetoothDiscoverable.Enabled = false;
                     string stValue = Convert.ToString(Convert.ToChar(0));
-                    myRegistry.WriteString(stKey, "BluetoothSchedule", "REG_DWORD", stValue);
+                    myRegistry.WriteString(inRKey, "BluetoothSchedule", "REG_DWORD", stValue);
                     // With the schedule off, the status text is cleared and every manual Bluetooth
                     // control is enabled again.
                     lblBluetooth.Text = "";
@@ -313,7 +313,7 @@ namespace mPhoneSchedule
                     btnBluetoothOff.Enabled = true;
                     btnDiscoverable.Enabled = true;
                 }
-                myRegistry.CloseKey(stKey);
+                myRegistry.CloseKey(inRKey);
             }
         }
         #endregion
@@ -335,23 +335,23 @@ namespace mPhoneSchedule
         /// </summary>
         private void radBluetoothOn_CheckedChanged(object sender, EventArgs e)
         {
-            uint stKey = myRegistry.OpenKey("HKLM", stAppKey);
+            uint inRKey = myRegistry.OpenKey("HKLM", stAppKey);
             if (radBluetoothOn.Checked)
             {
-                if (stKey != 0)
+                if (inRKey != 0)
                 {
                     string stValue = System.Convert.ToString(System.Convert.ToChar((int)RadioMode.Connectable));
-                    myRegistry.WriteString(stKey, "BluetoothMode", "REG_DWORD", stValue);
-                    myRegistry.CloseKey(stKey);
+                    myRegistry.WriteString(inRKey, "BluetoothMode", "REG_DWORD", stValue);
+                    myRegistry.CloseKey(inRKey);
                 }
             }
             else
             {
-                if (stKey != 0)
+                if (inRKey != 0)
                 {
                     string stValue = System.Convert.ToString(System.Convert.ToChar((int)RadioMode.Discoverable));
-                    myRegistry.WriteString(stKey, "BluetoothMode", "REG_DWORD", stValue);
-                    myRegistry.CloseKey(stKey);
+                    myRegistry.WriteString(inRKey, "BluetoothMode", "REG_DWORD", stValue);
+                    myRegistry.CloseKey(inRKey);
                 }
             }
         }
@@ -402,22 +402,22 @@ namespace mPhoneSchedule
         #region Checkbox Changes (System and UI)
         private void chkFree_CheckStateChanged(object sender, EventArgs e)
         {
-            uint stKey = myRegistry.OpenKey("HKLM", stAppKey);
-            if (stKey != 0)
+            uint inRKey = myRegistry.OpenKey("HKLM", stAppKey);
+            if (inRKey != 0)
             {
                 if (chkFree.Checked)
                 {
                     inFree = 1;
                     string stValue = Convert.ToString(Convert.ToChar(1));
-                    myRegistry.WriteString(stKey, "Free", "REG_DWORD", stValue);
+                    myRegistry.WriteString(inRKey, "Free", "REG_DWORD", stValue);
                 }
                 else
                 {
                     inFree = 0;
                     string stValue = Convert.ToString(Convert.ToChar(0));
-                    myRegistry.WriteString(stKey, "Free", "REG_DWORD", stValue);
+                    myRegistry.WriteString(inRKey, "Free", "REG_DWORD", stValue);
                 }
-                myRegistry.CloseKey(stKey);
+                myRegistry.CloseKey(inRKey);
             }
         }
 
@@ -426,41 +426,41 @@ namespace mPhoneSchedule
         /// </summary>
         private void chkScreenOff_CheckStateChanged(object sender, EventArgs e)
         {
-            uint stKey = myRegistry.OpenKey("HKLM", stAppKey);
-            if (stKey != 0)
+            uint inRKey = myRegistry.OpenKey("HKLM", stAppKey);
+            if (inRKey != 0)
             {
                 if (chkScreenOff.Checked)
                 {
                     string stValue = Convert.ToString(Convert.ToChar(0));
-                    myRegistry.WriteString(stKey, "DoNotScreenOff", "REG_DWORD", stValue);
+                    myRegistry.WriteString(inRKey, "DoNotScreenOff", "REG_DWORD", stValue);
                 }
                 else
                 {
                     string stValue = Convert.ToString(Convert.ToChar(1));
-                    myRegistry.WriteString(stKey, "DoNotScreenOff", "REG_DWORD", stValue);
+                    myRegistry.WriteString(inRKey, "DoNotScreenOff", "REG_DWORD", stValue);
                 }
-                myRegistry.CloseKey(stKey);
+                myRegistry.CloseKey(inRKey);
             }
         }
 
         private void chkTentative_CheckStateChanged(object sender, EventArgs e)
         {
-            uint stKey = myRegistry.OpenKey("HKLM", stAppKey);
-            if (stKey != 0)
+            uint inRKey = myRegistry.OpenKey("HKLM", stAppKey);
+            if (inRKey != 0)
             {
                 if (chkTentative.Checked)
                 {
                     inTentative = 1;
                     string stValue = Convert.ToString(Convert.ToChar(1));
-                    myRegistry.WriteString(stKey, "Tentative", "REG_DWORD", stValue);
+                    myRegistry.WriteString(inRKey, "Tentative", "REG_DWORD", stValue);
                 }
                 else
                 {
                     inTentative = 0;
                     string stValue = Convert.ToString(Convert.ToChar(0));
-                    myRegistry.WriteString(stKey, "Tentative", "REG_DWORD", stValue);
+                    myRegistry.WriteString(inRKey, "Tentative", "REG_DWORD", stValue);
                 }
-                myRegistry.CloseKey(stKey);
+                myRegistry.CloseKey(inRKey);
             }
         }
 
@@ -470,81 +470,81 @@ namespace mPhoneSchedule
         /// </summary>
         private void chkBusy_CheckStateChanged(object sender, EventArgs e)
         {
-            uint stKey = myRegistry.OpenKey("HKLM", stAppKey);
-            if (stKey != 0)
+            uint inRKey = myRegistry.OpenKey("HKLM", stAppKey);
+            if (inRKey != 0)
             {
                 if (chkBusy.Checked)
                 {
                     inDoNotBusy = 0;
                     string stValue = Convert.ToString(Convert.ToChar(0));
-                    myRegistry.WriteString(stKey, "DoNotBusy", "REG_DWORD", stValue);
+                    myRegistry.WriteString(inRKey, "DoNotBusy", "REG_DWORD", stValue);
                 }
                 else
                 {
                     inDoNotBusy = 1;
                     string stValue = Convert.ToString(Convert.ToChar(1));
-                    myRegistry.WriteString(stKey, "DoNotBusy", "REG_DWORD", stValue);
+                    myRegistry.WriteString(inRKey, "DoNotBusy", "REG_DWORD", stValue);
                 }
-                myRegistry.CloseKey(stKey);
+                myRegistry.CloseKey(inRKey);
             }
         }
 
         private void chkOutOfOffice_CheckStateChanged(object sender, EventArgs e)
         {
-            uint stKey = myRegistry.OpenKey("HKLM", stAppKey);
-            if (stKey != 0)
+            uint inRKey = myRegistry.OpenKey("HKLM", stAppKey);
+            if (inRKey != 0)
             {
                 if (chkOutOfOffice.Checked)
                 {
                     inOutOfOffice = 1;
                     string stValue = Convert.ToString(Convert.ToChar(1));
-                    myRegistry.WriteString(stKey, "OutOfOffice", "REG_DWORD", stValue);
+                    myRegistry.WriteString(inRKey, "OutOfOffice", "REG_DWORD", stValue);
                 }
                 else
                 {
                     inOutOfOffice = 0;
                     string stValue = Convert.ToString(Convert.ToChar(0));
-                    myRegistry.WriteString(stKey, "OutOfOffice", "REG_DWORD", stValue);
+                    myRegistry.WriteString(inRKey, "OutOfOffice", "REG_DWORD", stValue);
                 }
-                myRegistry.CloseKey(stKey);
+                myRegistry.CloseKey(inRKey);
             }
         }
 
         private void chkDisableAudio_CheckStateChanged(object sender, EventArgs e)
         {
-            uint stKey = myRegistry.OpenKey("HKLM", stAppKey);
-            if (stKey != 0)
+            uint inRKey = myRegistry.OpenKey("HKLM", stAppKey);
+            if (inRKey != 0)
             {
                 if (chkDisableAudio.Checked)
                 {
                     string stValue = Convert.ToString(Convert.ToChar(1));
-                    myRegistry.WriteString(stKey, "DisableAudio", "REG_DWORD", stValue);
+                    myRegistry.WriteString(inRKey, "DisableAudio", "REG_DWORD", stValue);
                 }
                 else
                 {
                     string stValue = Convert.ToString(Convert.ToChar(0));
-                    myRegistry.WriteString(stKey, "DisableAudio", "REG_DWORD", stValue);
+                    myRegistry.WriteString(inRKey, "DisableAudio", "REG_DWORD", stValue);
                 }
-                myRegistry.CloseKey(stKey);
+                myRegistry.CloseKey(inRKey);
             }
         }
 
         private void chkAllowClose_CheckStateChanged(object sender, EventArgs e)
         {
-            uint stKey = myRegistry.OpenKey("HKLM", stAppKey);
-            if (stKey != 0)
+            uint inRKey = myRegistry.OpenKey("HKLM", stAppKey);
+            if (inRKey != 0)
             {
                 if (chkAllowClose.Checked)
                 {
                     string stValue = Convert.ToString(Convert.ToChar(1));
-                    myRegistry.WriteString(stKey, "AllowClose", "REG_DWORD", stValue);
+                    myRegistry.WriteString(inRKey, "AllowClose", "REG_DWORD", stValue);
                 }
                 else
                 {
                     string stValue = Convert.ToString(Convert.ToChar(0));
-                    myRegistry.WriteString(stKey, "AllowClose", "REG_DWORD", stValue);
+                    myRegistry.WriteString(inRKey, "AllowClose", "REG_DWORD", stValue);
                 }
-                myRegistry.CloseKey(stKey);
+                myRegistry.CloseKey(inRKey);
             }
         }
 
@@ -553,20 +553,20 @@ namespace mPhoneSchedule
         /// </summary>
         private void chkMinimize_CheckStateChanged(object sender, EventArgs e)
         {
-            uint stKey = myRegistry.OpenKey("HKLM", stAppKey);
-            if (stKey != 0)
+            uint inRKey = myRegistry.OpenKey("HKLM", stAppKey);
+            if (inRKey != 0)
             {
                 if (chkMinimize.Checked)
                 {
                     string stValue = Convert.ToString(Convert.ToChar(0));
-                    myRegistry.WriteString(stKey, "NoMinimize", "REG_DWORD", stValue);
+                    myRegistry.WriteString(inRKey, "NoMinimize", "REG_DWORD", stValue);
                 }
                 else
                 {
                     string stValue = Convert.ToString(Convert.ToChar(1));
-                    myRegistry.WriteString(stKey, "NoMinimize", "REG_DWORD", stValue);
+                    myRegistry.WriteString(inRKey, "NoMinimize", "REG_DWORD", stValue);
                 }
-                myRegistry.CloseKey(stKey);
+                myRegistry.CloseKey(inRKey);
             }
         }
         #endregion
@@ -583,13 +583,13 @@ namespace mPhoneSchedule
         /// </summary>
         private void txtPIN_TextChanged(object sender, EventArgs e)
         {
-            uint stKey = myRegistry.OpenKey("HKLM", stAppKey);
-            if (stKey != 0)
+            uint inRKey = myRegistry.OpenKey("HKLM", stAppKey);
+            if (inRKey != 0)
             {
                 string stPIN = txtPIN.Text;
                 string stPINHash = myRegistration.Hash(stPIN);
-                myRegistry.WriteString(stKey, "PIN", "REG_SZ", stPINHash);
-                myRegistry.CloseKey(stKey);
+                myRegistry.WriteString(inRKey, "PIN", "REG_SZ", stPINHash);
+                myRegistry.CloseKey(inRKey);
             }
         }
 

@@ -131,7 +131,7 @@ namespace mPhoneSchedule
             {
                 myUpdateBluetoothStatus();
 
-                Boolean boDo = false;
+                Boolean boToday = false;
                 UInt16 myDay = Convert.ToUInt16(DateTime.Now.DayOfWeek);
                 int myNowHour = DateTime.Now.Hour;
                 int myNowMin = DateTime.Now.Minute;
@@ -142,49 +142,49 @@ namespace mPhoneSchedule
                 switch (myDay)
                 {
                     case 0: //Sunday
-                        boDo = chkSun.Checked;
+                        boToday = chkSun.Checked;
                         inOnHour = tbxSunOn.Time.Hours;
                         inOnMin = tbxSunOn.Time.Minutes;
                         inOffHour = tbxSunOff.Time.Hours;
                         inOffMin = tbxSunOff.Time.Minutes;
                         break;
                     case 1: //Monday
-                        boDo = chkMon.Checked;
+                        boToday = chkMon.Checked;
                         inOnHour = tbxMonOn.Time.Hours;
                         inOnMin = tbxMonOn.Time.Minutes;
                         inOffHour = tbxMonOff.Time.Hours;
                         inOffMin = tbxMonOff.Time.Minutes;
                         break;
                     case 2: //Tuesday
-                        boDo = chkTue.Checked;
+                        boToday = chkTue.Checked;
                         inOnHour = tbxTueOn.Time.Hours;
                         inOnMin = tbxTueOn.Time.Minutes;
                         inOffHour = tbxTueOff.Time.Hours;
                         inOffMin = tbxTueOff.Time.Minutes;
                         break;
                     case 3: //Wednesday
-                        boDo = chkWed.Checked;
+                        boToday = chkWed.Checked;
                         inOnHour = tbxWedOn.Time.Hours;
                         inOnMin = tbxWedOn.Time.Minutes;
                         inOffHour = tbxWedOff.Time.Hours;
                         inOffMin = tbxWedOff.Time.Minutes;
                         break;
                     case 4: //Thursday
-                        boDo = chkThu.Checked;
+                        boToday = chkThu.Checked;
                         inOnHour = tbxThuOn.Time.Hours;
                         inOnMin = tbxThuOn.Time.Minutes;
                         inOffHour = tbxThuOff.Time.Hours;
                         inOffMin = tbxThuOff.Time.Minutes;
                         break;
                     case 5: //Friday
-                        boDo = chkFri.Checked;
+                        boToday = chkFri.Checked;
                         inOnHour = tbxFriOn.Time.Hours;
                         inOnMin = tbxFriOn.Time.Minutes;
                         inOffHour = tbxFriOff.Time.Hours;
                         inOffMin = tbxFriOff.Time.Minutes;
                         break;
                     case 6: //Saturday
-                        boDo = chkSat.Checked;
+                        boToday = chkSat.Checked;
                         inOnHour = tbxSatOn.Time.Hours;
                         inOnMin = tbxSatOn.Time.Minutes;
                         inOffHour = tbxSatOff.Time.Hours;
@@ -229,13 +229,13 @@ namespace mPhoneSchedule
                             // character, then two minute digits. For example, "23:15" gives 23 and
                             // 15. A shorter or non-numeric value throws, and the empty catch then
                             // leaves PhoneOff set.
-                            int myFUHour = Convert.ToInt16(myPhoneOffUntil.Substring(0, 2));
-                            int myFUMin = Convert.ToInt16(myPhoneOffUntil.Substring(3, 2));
+                            int myUntilHour = Convert.ToInt16(myPhoneOffUntil.Substring(0, 2));
+                            int myUntilMin = Convert.ToInt16(myPhoneOffUntil.Substring(3, 2));
                             // Both sides are minutes since midnight, so 23:15 is 1395. A date
                             // stored after the time keeps the period until that day, and a past
                             // one ends it; on that day, or with no date, any until-time at or
                             // before the current time of day ends the period on this tick.
-                            int myUntil = (myFUHour * 60) + myFUMin;
+                            int myUntil = (myUntilHour * 60) + myUntilMin;
                             DateTime myUntilDay = (myPhoneOffUntil.Length > 6) ? Convert.ToDateTime(myPhoneOffUntil.Substring(6)) : DateTime.Today;
                             if ((myUntilDay < DateTime.Today) || ((myUntilDay == DateTime.Today) && (myUntil <= myNow)))
                             {
@@ -254,7 +254,7 @@ namespace mPhoneSchedule
                     myRegistry.CloseKey(rkeyAppKey);
                 }
 
-                if (boDo == true)
+                if (boToday == true)
                 {
                     // Schedule times act only on an exact hour and minute match, so each switch
                     // happens within one minute. A minute that no tick lands in is skipped.

@@ -20,7 +20,7 @@ namespace mPhoneSchedule
         private void mySetWakeUp()
         {
             uint day;
-            int monOnHour, monOnMin, monOffHour, monOffMin;
+            int tomorrowOnHour, tomorrowOnMin, tomorrowOffHour, tomorrowOffMin;
             System.DateTime localtime = System.DateTime.Now;
             SystemTime onTime, offTime;
             long inTimeOnForSchedule, inTimeOffForSchedule, inTimeOnTomorrow, inTimeOffTomorrow;
@@ -38,10 +38,10 @@ namespace mPhoneSchedule
             string stWhere;
 
             day = Convert.ToUInt16(DateTime.Now.DayOfWeek);
-            monOnHour = 0;
-            monOnMin = 0;
-            monOffHour = 0;
-            monOffMin = 0;
+            tomorrowOnHour = 0;
+            tomorrowOnMin = 0;
+            tomorrowOffHour = 0;
+            tomorrowOffMin = 0;
 
             localtime = DateTime.Now;
 
@@ -59,10 +59,10 @@ namespace mPhoneSchedule
                     this.inOffMin = tbxSunOff.Time.Minutes;
 
                     boTomorrow = this.chkMon.Checked;
-                    monOnHour = tbxMonOn.Time.Hours;
-                    monOnMin = tbxMonOn.Time.Minutes;
-                    monOffHour = tbxMonOff.Time.Hours;
-                    monOffMin = tbxMonOff.Time.Minutes;
+                    tomorrowOnHour = tbxMonOn.Time.Hours;
+                    tomorrowOnMin = tbxMonOn.Time.Minutes;
+                    tomorrowOffHour = tbxMonOff.Time.Hours;
+                    tomorrowOffMin = tbxMonOff.Time.Minutes;
 
                     break;
                 case 1:  //Monday
@@ -75,10 +75,10 @@ namespace mPhoneSchedule
                     this.inOffMin = tbxMonOff.Time.Minutes;
 
                     boTomorrow = this.chkTue.Checked;
-                    monOnHour = tbxTueOn.Time.Hours;
-                    monOnMin = tbxTueOn.Time.Minutes;
-                    monOffHour = tbxTueOff.Time.Hours;
-                    monOffMin = tbxTueOff.Time.Minutes;
+                    tomorrowOnHour = tbxTueOn.Time.Hours;
+                    tomorrowOnMin = tbxTueOn.Time.Minutes;
+                    tomorrowOffHour = tbxTueOff.Time.Hours;
+                    tomorrowOffMin = tbxTueOff.Time.Minutes;
 
                     break;
                 case 2:  //Tuesday
@@ -91,10 +91,10 @@ namespace mPhoneSchedule
                     this.inOffMin = tbxTueOff.Time.Minutes;
 
                     boTomorrow = this.chkWed.Checked;
-                    monOnHour = tbxWedOn.Time.Hours;
-                    monOnMin = tbxWedOn.Time.Minutes;
-                    monOffHour = tbxWedOff.Time.Hours;
-                    monOffMin = tbxWedOff.Time.Minutes;
+                    tomorrowOnHour = tbxWedOn.Time.Hours;
+                    tomorrowOnMin = tbxWedOn.Time.Minutes;
+                    tomorrowOffHour = tbxWedOff.Time.Hours;
+                    tomorrowOffMin = tbxWedOff.Time.Minutes;
                     break;
                 case 3:  //Wednesday
                     boToday = this.chkWed.Checked;
@@ -106,10 +106,10 @@ namespace mPhoneSchedule
                     this.inOffMin = tbxWedOff.Time.Minutes;
 
                     boTomorrow = this.chkThu.Checked;
-                    monOnHour = tbxThuOn.Time.Hours;
-                    monOnMin = tbxThuOn.Time.Minutes;
-                    monOffHour = tbxThuOff.Time.Hours;
-                    monOffMin = tbxThuOff.Time.Minutes;
+                    tomorrowOnHour = tbxThuOn.Time.Hours;
+                    tomorrowOnMin = tbxThuOn.Time.Minutes;
+                    tomorrowOffHour = tbxThuOff.Time.Hours;
+                    tomorrowOffMin = tbxThuOff.Time.Minutes;
                     break;
 
                 case 4: //Thursday
@@ -122,10 +122,10 @@ namespace mPhoneSchedule
                     this.inOffMin = tbxThuOff.Time.Minutes;
 
                     boTomorrow = this.chkFri.Checked;
-                    monOnHour = tbxFriOn.Time.Hours;
-                    monOnMin = tbxFriOn.Time.Minutes;
-                    monOffHour = tbxFriOff.Time.Hours;
-                    monOffMin = tbxFriOff.Time.Minutes;
+                    tomorrowOnHour = tbxFriOn.Time.Hours;
+                    tomorrowOnMin = tbxFriOn.Time.Minutes;
+                    tomorrowOffHour = tbxFriOff.Time.Hours;
+                    tomorrowOffMin = tbxFriOff.Time.Minutes;
                     break;
                 case 5:  //Friday
                     boToday = this.chkFri.Checked;
@@ -137,10 +137,10 @@ namespace mPhoneSchedule
                     this.inOffMin = tbxFriOff.Time.Minutes;
 
                     boTomorrow = this.chkSat.Checked;
-                    monOnHour = tbxSatOn.Time.Hours;
-                    monOnMin = tbxSatOn.Time.Minutes;
-                    monOffHour = tbxSatOff.Time.Hours;
-                    monOffMin = tbxSatOff.Time.Minutes;
+                    tomorrowOnHour = tbxSatOn.Time.Hours;
+                    tomorrowOnMin = tbxSatOn.Time.Minutes;
+                    tomorrowOffHour = tbxSatOff.Time.Hours;
+                    tomorrowOffMin = tbxSatOff.Time.Minutes;
                     break;
                 case 6:  //Saturday
                     boToday = this.chkSat.Checked;
@@ -151,10 +151,10 @@ namespace mPhoneSchedule
                     this.inOffHour = tbxSatOff.Time.Hours;
                     this.inOffMin = tbxSatOff.Time.Minutes;
                     boTomorrow = this.chkSun.Checked;
-                    monOnHour = tbxSunOn.Time.Hours;
-                    monOnMin = tbxSunOn.Time.Minutes;
-                    monOffHour = tbxSunOff.Time.Hours;
-                    monOffMin = tbxSunOff.Time.Minutes;
+                    tomorrowOnHour = tbxSunOn.Time.Hours;
+                    tomorrowOnMin = tbxSunOn.Time.Minutes;
+                    tomorrowOffHour = tbxSunOff.Time.Hours;
+                    tomorrowOffMin = tbxSunOff.Time.Minutes;
                     break;
             }
 
@@ -196,24 +196,24 @@ namespace mPhoneSchedule
             onTimeTomorrow.wMonth = System.Convert.ToUInt16(tomorrow.Month);
             onTimeTomorrow.wDayOfWeek = System.Convert.ToUInt16(tomorrow.DayOfWeek);
             onTimeTomorrow.wDay = System.Convert.ToUInt16(tomorrow.Day);
-            onTimeTomorrow.wHour = System.Convert.ToUInt16(monOnHour);
-            onTimeTomorrow.wMinute = System.Convert.ToUInt16(monOnMin);
+            onTimeTomorrow.wHour = System.Convert.ToUInt16(tomorrowOnHour);
+            onTimeTomorrow.wMinute = System.Convert.ToUInt16(tomorrowOnMin);
             onTimeTomorrow.wSecond = 0;
             onTimeTomorrow.wMilliseconds = 0;
 
-            inTimeOnTomorrow = (monOnHour * 60) + monOnMin;
+            inTimeOnTomorrow = (tomorrowOnHour * 60) + tomorrowOnMin;
 
             SystemTime offTimeTomorrow = new SystemTime();
             offTimeTomorrow.wYear = System.Convert.ToUInt16(tomorrow.Year);
             offTimeTomorrow.wMonth = System.Convert.ToUInt16(tomorrow.Month);
             offTimeTomorrow.wDayOfWeek = System.Convert.ToUInt16(tomorrow.DayOfWeek);
             offTimeTomorrow.wDay = System.Convert.ToUInt16(tomorrow.Day);
-            offTimeTomorrow.wHour = System.Convert.ToUInt16(monOffHour);
-            offTimeTomorrow.wMinute = System.Convert.ToUInt16(monOffMin);
+            offTimeTomorrow.wHour = System.Convert.ToUInt16(tomorrowOffHour);
+            offTimeTomorrow.wMinute = System.Convert.ToUInt16(tomorrowOffMin);
             offTimeTomorrow.wSecond = 0;
             offTimeTomorrow.wMilliseconds = 0;
 
-            inTimeOffTomorrow = (monOffHour * 60) + monOffMin;
+            inTimeOffTomorrow = (tomorrowOffHour * 60) + tomorrowOffMin;
 
             // An unticked day has no switch times: today's then count as past, so the next day's
             // are used, and an unticked next day gives none.
