@@ -13,7 +13,7 @@ using Xunit;
 namespace mPhoneSchedule.Tests
 {
     /// <summary>
-    /// One test a job of shared/PLAN.md, through the main window as the user drives it.
+    /// One test for each thing the program does, through the main window as the user drives it.
     /// </summary>
     public class JobTests
     {
